@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace ZALVERO.Views.PripremePrimki
+{
+    public partial class StavkePRPView : ContentPage
+    {
+    }
+}
