@@ -2,15 +2,11 @@ using ZXing.Net.Mobile.Forms;
 using System;
 using Xamarin.Forms;
 using System.Net.Http;
-using WebSocket.Portable;
 using Xamarin.Essentials;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using ZALVERO.Interfaces;
-using WebSocket.Portable.Interfaces;
-using WebSocket.Portable.Internal;
-using ZALVERO.Shared.Models;
 using ZALVERO.Views;
 using Xamarin.Forms.Xaml;
 
@@ -66,6 +62,16 @@ namespace ZALVERO
 
         public App()
         {
+            Resources = new ResourceDictionary
+            {
+                { "Primary", Shared.Constants.ColorZALVERO.Primary },
+                { "SecondaryTextColor", Shared.Constants.ColorZALVERO.InfoDark },
+                { "GreyColor", Shared.Constants.ColorZALVERO.Info },
+                { "ColorTextSecondary", Shared.Constants.ColorZALVERO.Info },
+                { "CheckBoxSwitchVSM", new VisualStateGroupList() },
+                { "LabelIdentStyle", new Style(typeof(Span)) },
+                { "UndefinedEditorValueStyle", new Style(typeof(Editor)) }
+            };
             Sound = new Helpers.SoundHelper();
             // Runs before the login page is built and before OnStart creates any property keys.
             DependencyService.Get<ISaveAndLoad>().MigrateToPersonalSpace();

@@ -1021,15 +1021,15 @@ namespace ZALVERO
                 // Ažuriranje listViewa
                 var newKosara = new Kosara
                 {
-                    Sifra = txtNum,
+                    SifraKosare = txtNum,
                     Kolicina = kol,
-                    Iznos = "1",
+                    Izvor = "1",
                     Index = (KosaraObservable.Count + 1).ToString(),
                     Napomena = napUnos,
-                    RobaZaliha = zalihaRoba,
-                    RobaNaziv = nazivRoba,
+                    Zaliha = zalihaRoba,
+                    Naziv = nazivRoba,
                     RobaID = robaid,
-                    RobaJM = robaJM
+                    JM = robaJM
                 };
                 KosaraObservable.Add(newKosara);
                 ScrollToEndOfList();

@@ -586,13 +586,13 @@ namespace ZALVERO
                     }
 
                     var wsResult = await App.Solnevan.PosaljiZahtjev(
-                        typeOfRequest: TypeOfZahtjev.UcitajDokument,
-                        imeCiklusa: "Ucitaj",
-                        tipObjekta: 50,
-                        selectedIndex: 0,
-                        msgForLog: null,
-                        imePartnera: "",
-                        keyPartnera: "");
+                        zahtjevID: TypeOfZahtjev.UcitajDokument,
+                        poruka: "Ucitaj",
+                        timeout: 50,
+                        report: 0,
+                        objPoruka: null,
+                        aktivnoSkladiste: "",
+                        posIni: "");
 
                     await Task.Delay(10);
 

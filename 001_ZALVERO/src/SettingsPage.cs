@@ -4,7 +4,6 @@ using ZALVERO.Helpers;
 using ZALVERO.Interfaces;
 using ZALVERO.Models.Db;
 using ZALVERO.Shared.Constants;
-using ZALVERO.Shared.Extensions;
 using Xamarin.Forms;
 
 namespace ZALVERO

@@ -187,7 +187,7 @@ namespace ZALVERO.Helpers
             return removeSpecialCharStringBuilder.ToString();
         }
 
-        public static string AESCleanString(string input)
+        public static string AESCleanString(this string input)
         {
             // After decryption, removes text made of one to two digits, a dot, one to two digits,
             // a dot, then one to four digits. The verbatim "\r\n" matches those four literal
@@ -205,7 +205,7 @@ namespace ZALVERO.Helpers
             return input.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", "\r\n");
         }
 
-        public static string StringNullOrWhiteSpaceToDash(string input)
+        public static string StringNullOrWhiteSpaceToDash(this string input)
         {
             return (string.IsNullOrWhiteSpace(input)) ? "-" : input;
         }

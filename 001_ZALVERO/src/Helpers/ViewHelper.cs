@@ -387,7 +387,7 @@ namespace ZALVERO.Helpers
             };
         }
 
-        public static BoxView CreateLine(int height, Thickness margin)
+        public static BoxView CreateLine(int height = 1, Thickness margin = default)
         {
             return new BoxView
             {

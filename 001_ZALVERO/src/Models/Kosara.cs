@@ -13,7 +13,7 @@ namespace ZALVERO.Models
         /// Optional fields default to empty strings, RobaID to 0 and JM to "-", the same default as
         /// Roba.JM.
         /// </summary>
-        public Kosara(string sifrakosare, string kolicina, string izvor, string index, string napomena = "", string zaliha = "", string naziv = "", int robaid = 0, string jm = "-")
+        public Kosara(string sifrakosare, string kolicina = "", string izvor = "", string index = "", string napomena = "", string zaliha = "", string naziv = "", int robaid = 0, string jm = "-")
         {
             SifraKosare = sifrakosare;
             Kolicina = kolicina;

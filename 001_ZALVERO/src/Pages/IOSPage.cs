@@ -43,6 +43,34 @@ namespace ZALVERO.Pages
         Picker _profilPicker;
         Label _profilLabel;
 
+        public IOSPage(ReportIOS report, TypeOfReport reportType, TypeOfKonto kontoType, string konto)
+        {
+            _profilPicker = new Picker { Title = "Izbor profila", IsVisible = false };
+            _profilLabel = new Label
+            {
+                TextColor = ColorZALVERO.Primary,
+                FontSize = 16,
+                HorizontalOptions = LayoutOptions.Start,
+                HorizontalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                Padding = 2
+            };
+            Main = new AbsoluteLayout();
+            color = "333";
+
+            ReportType = reportType;
+            KontoType = kontoType;
+            SelectedKonto = konto;
+            CurrentInfo = report.Info;
+            CurrentIOS = report.Statistika ?? new List<StatistikaIOS>();
+            samoDospjeleStavkeFlag = KeyValueHelper.GetBoolByKey(TypeOfKey.SamoDospjeleStavke);
+            ViewModel = new IOSiViewModel(report.Naslovi, CurrentIOS, samoDospjeleStavkeFlag, ReportType);
+            CurrentProfil = ProfilHelper.GetCurrentProfil();
+            SviProfili = DependencyService.Get<Interfaces.IFileHelper>().SelectAllProfil();
+
+            InitializePage(report.Naslovi);
+        }
+
         /// <summary>
         /// CurrentIOS, CurrentInfo, ViewModel, SviProfili, CurrentProfil, _profilPicker,
         /// _profilLabel and Main are all dereferenced here, so they must be set before this runs.

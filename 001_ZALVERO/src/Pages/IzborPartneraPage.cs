@@ -12,11 +12,10 @@ using ZALVERO.Models;
 using ZALVERO.Models.Db;
 using ZALVERO.Models.Dto;
 using ZALVERO.Models.ListViewItem;
-using ZALVERO.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static ZALVERO.Helpers.ViewHelper;
-using static ZALVERO.Shared.Constants;
+using ZALVERO.Shared.Constants;
 
 namespace ZALVERO.Pages
 {
@@ -882,7 +881,7 @@ namespace ZALVERO.Pages
                         popisPartnera.Clear();
                     }
 
-                    string[] lista = DependencyService.Get<ISaveAndLoad>().List4Dir();
+                    var lista = DependencyService.Get<ISaveAndLoad>().List4Dir();
                     foreach (string item in lista)
                     {
                         if (DependencyService.Get<ISaveAndLoad>().PertnerEmpty(item))

@@ -1,4 +1,3 @@
-using ZALVERO.Database;
 using ZALVERO.Helpers;
 using ZALVERO.Interfaces;
 using ZALVERO.Models;

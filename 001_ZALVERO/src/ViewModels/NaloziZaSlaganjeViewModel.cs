@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Constants = ZALVERO.Shared.Constants;
 
 namespace ZALVERO.ViewModels
 {

@@ -2,7 +2,6 @@ using ZALVERO.Helpers;
 using ZALVERO.Models;
 using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.Models.Shared;
-using ZALVERO.Services;
 using ZALVERO.Shared.Constants;
 using ZALVERO.Views.NaloziZaSlaganje;
 using System;

@@ -7,9 +7,7 @@ using ZALVERO.Interfaces;
 using System.Linq;
 using ZALVERO.Helpers;
 using ZALVERO.Shared.Constants;
-using kId = ZALVERO.Shared.Constants.HelperConstants.KolumnaID;
 using Newtonsoft.Json;
-using static ZALVERO.Models.Processing;
 using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.Models.Shared;
 

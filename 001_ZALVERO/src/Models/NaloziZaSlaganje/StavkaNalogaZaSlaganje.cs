@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static ZALVERO.Shared.Constants.HelperConstants;
-using SUPP = ZALVERO.Models.Shared.StavkaUkupnoPoPrijevoznimaProcessing;
 
 
 namespace ZALVERO.Models.NaloziZaSlaganje
@@ -167,7 +165,7 @@ namespace ZALVERO.Models.NaloziZaSlaganje
         /// </summary>
         Color GetSerijskiLotColor()
         {
-            if (this.SerijskiLot == ZALVERO.Shared.Constants.VodenjeRobe.None)
+            if (this.SerijskiLot == ZALVERO.Shared.Constants.VodenjeRobe.NeKoristiSe)
                 return ZALVERO.Shared.Constants.ColorZALVERO.Primary;
 
             if (this.SerijskiLotKolicine != this.SlozenaKolicina)

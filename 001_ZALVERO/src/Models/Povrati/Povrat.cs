@@ -148,11 +148,11 @@ namespace ZALVERO.Models.Povrati
                         foreach (var stavka in stavke)
                         {
                             // The serial/lot table is shared by document types, so rows are
-                            // matched on document, item and the return types KOU or TEP.
+                            // matched on document, item and the return types KOU or STO.
                             string slSql = @"SELECT * FROM SerijskiLotStavke " +
                                          $"WHERE {nameof(Povrat.DokumentId)} = {stavka.DokumentId} " +
                                          $"AND {nameof(StavkaPovrata.StavkaId)} = {stavka.StavkaId} " +
-                                         $"AND {nameof(SerijskiLotStavke.TipDok)} IN ({(int)TipDokumenta.KOU}, {(int)TipDokumenta.TEP})";
+                                         $"AND {nameof(SerijskiLotStavke.TipDok)} IN ({(int)TipDokumenta.KOU}, {(int)TipDokumenta.STO})";
                             var serLotListAsync = conn.QueryAsync<SerijskiLotStavke>(slSql);
                             var serLotList = serLotListAsync.Result;
                             stavka.SerijskiLotLista = serLotList;

@@ -250,7 +250,7 @@ namespace ZALVERO.Models.PripremePrimki
         {
             switch (SerijskiLot)
             {
-                case VodenjeRobe.None: return ColorZALVERO.Primary;
+                case VodenjeRobe.NeKoristiSe: return ColorZALVERO.Primary;
                 default:
                     if (SerijskiLotKolicine != this.Kolicina)
                     {

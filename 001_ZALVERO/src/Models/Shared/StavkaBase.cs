@@ -127,7 +127,7 @@ namespace ZALVERO.Models.Shared
         {
             // Lines without lot tracking stay neutral; tracked lines show the alert color until
             // lot quantities sum exactly to Kolicina, such as 4.5 against 5.
-            if (SerijskiLot == VodenjeRobe.Nema)
+            if (SerijskiLot == VodenjeRobe.NeKoristiSe)
             {
                 return ColorZALVERO.Primary;
             }

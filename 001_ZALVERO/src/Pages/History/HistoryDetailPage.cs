@@ -4,8 +4,6 @@ using System.Linq;
 using ZALVERO.Models;
 using ZALVERO.Models.ListViewItem;
 using ZALVERO.Shared.Constants;
-using ZALVERO.Views.WMSDoc.NarudzbaDoc;
-using ZALVERO.Views.WMSDoc.ProvjeraKol;
 using Xamarin.Forms;
 using ZALVERO.Helpers;
 using ZALVERO.Interfaces;

@@ -6,6 +6,7 @@ namespace ZALVERO.Shared.Constants
     [Preserve(AllMembers = true)]
     public enum TypeOfPravo
     {
+        Default = 0,
         /// <summary>
         /// Each value is 1000 above the TipDokumenta member of the same name (59 to 1059, 68 to
         /// 1068).

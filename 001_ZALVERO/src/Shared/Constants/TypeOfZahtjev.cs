@@ -10,6 +10,7 @@ namespace ZALVERO.Shared.Constants
         /// explicit unused number, and never derive a value from a member's position or from a
         /// count.
         /// </summary>
+        Default = 0,
         DohvatZaliheRobe = 1,
         UcitajDokument = 4,
         DohvatIdRobe = 6,

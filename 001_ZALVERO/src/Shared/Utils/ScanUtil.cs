@@ -1,4 +1,3 @@
-using ZALVERO.Shared.Managers;
 using System.Linq;
 using Xamarin.Essentials;
 using ZXing.Mobile;

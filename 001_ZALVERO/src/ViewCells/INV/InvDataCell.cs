@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using System;
-using ZALVERO.Pages.MJ.INV;
 using ZALVERO.Shared.Constants;
-using ZALVERO.Shared.Services;
 
 namespace ZALVERO.ViewCells.INV
 {
@@ -150,7 +148,7 @@ namespace ZALVERO.ViewCells.INV
                 Children = { napomenaHeader, napomenaLabel }
             };
             // Visibility is bound per row, unlike the stock line, which is fixed for all rows.
-            napomenaLayout.SetBinding(IsVisibleProperty, "ShowNapomena");
+            napomenaLayout.SetBinding(VisualElement.IsVisibleProperty, "ShowNapomena");
 
             StackLayout subLayout = new StackLayout
             {

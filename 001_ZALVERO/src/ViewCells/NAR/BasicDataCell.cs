@@ -1,5 +1,4 @@
 using ZALVERO.Shared.Constants;
-using ZALVERO.Shared.Helpers;
 using Xamarin.Forms;
 
 namespace ZALVERO.ViewCells.NAR

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using ZALVERO.Models.Povrati;
 using ZALVERO.Views.Povrati;
 using ZALVERO.Views;
-using ZALVERO.Utility;
 
 namespace ZALVERO.ViewModels.Povrati
 {

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 
 using ZALVERO.Models;
 using ZALVERO.Models.Povrati;
-using ZALVERO.Utility;
 using ZALVERO.Views.Povrati;
 
 using System.Threading.Tasks;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using ZALVERO.Models;
 using ZALVERO.Models.Db;
+using ZALVERO.Models.Povrati;
 using ZALVERO.Models.Shared;
 using ZALVERO.Views.Povrati;
 

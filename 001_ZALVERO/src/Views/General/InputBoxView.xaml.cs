@@ -158,7 +158,7 @@ namespace ZALVERO.Views.General
                 if (DependencyService.Get<Interfaces.IMessage>().IsOnline())
                 {
                     IsBusy = true;
-                    var roba = await SolnevanHelper.ProvjeraZaliheArtikla(IdInput.Text, this);
+                    var roba = await SolnevanHelper.ProvjeraZaliheArtikla(this, new Models.SolnevanJson.PorukaGetRobaId(IdInput.Text, 0), "");
 
                     if (roba != null)
                     {

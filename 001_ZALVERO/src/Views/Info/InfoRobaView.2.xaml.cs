@@ -1,16 +1,11 @@
-using ZALVERO.Core;
 using ZALVERO.Models;
-using ZALVERO.ObjModel;
 using ZALVERO.ViewModels;
-using ZALVERO.Views.Common;
-using ZALVERO.Views.Dialogs;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace ZALVERO.Views.Info
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoRobaView : ContentPage
     {
         /// <summary>

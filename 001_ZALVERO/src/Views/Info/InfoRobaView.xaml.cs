@@ -63,7 +63,7 @@ namespace ZALVERO.Views.Info
             {
                 // Uses the stored working warehouse code, or null when the stored value does not
                 // parse.
-                var _sklad = Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out Models.Skladiste sklad) ? sklad?.Sifra : null;
+                var _sklad = Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(ZALVERO.Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out Models.Skladiste sklad) ? sklad?.Sifra : null;
                 var roba = await Helpers.SolnevanHelper.DohvatInfoRobe(this, ident, _sklad);
                 // A null result keeps the previously shown item and binding.
                 if (roba != null)
@@ -95,7 +95,7 @@ namespace ZALVERO.Views.Info
                     await Task.Delay(10);
                     if (await RadnoSkladisteCheck())
                     {
-                        var result = await App.Taskmania.SingleInputModal(Navigation, Keyboard.Default, Shared.Constants.TypeOfDoc.INFO, "Upišite identifikator artikla:");
+                        var result = await App.Taskmania.SingleInputModal(Navigation, Keyboard.Default, ZALVERO.Shared.Constants.TypeOfDoc.INFO, "Upišite identifikator artikla:");
                         // Cleared before DohvatInfoRobe, which sets and clears IsBusy itself.
                         IsBusy = false;
                         await DohvatInfoRobe(result);
@@ -145,12 +145,12 @@ namespace ZALVERO.Views.Info
                     IsBusy = true;
                     await Task.Delay(10);
                     // A missing or unparsable stored list gives an empty preselection.
-                    var skladista = Helpers.DataHelper.GetSkladistaFromString(Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.SkladistaZaliheInfo))?.Select(x => x.Sifra) ?? Enumerable.Empty<string>();
+                    var skladista = Helpers.DataHelper.GetSkladistaFromString(Helpers.KeyValueHelper.GetValueByKey(ZALVERO.Shared.Constants.TypeOfKey.SkladistaZaliheInfo))?.Select(x => x.Sifra) ?? Enumerable.Empty<string>();
                     var result = await App.Taskmania.SelectMultipleSkladista(Navigation, true, 0, skladista);
                     // An empty result leaves the stored list unchanged.
                     if (!string.IsNullOrWhiteSpace(result))
                     {
-                        Helpers.KeyValueHelper.InsertOrUpdate(Shared.Constants.TypeOfKey.SkladistaZaliheInfo, result);
+                        Helpers.KeyValueHelper.InsertOrUpdate(ZALVERO.Shared.Constants.TypeOfKey.SkladistaZaliheInfo, result);
                         // The alert is posted to the main thread and is not awaited, so this
                         // method returns without waiting for it.
                         Device.BeginInvokeOnMainThread(async () =>
@@ -185,13 +185,13 @@ namespace ZALVERO.Views.Info
             {
                 IsBusy = true;
                 await Task.Delay(10);
-                var skladiste = Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out Models.Skladiste sklad) ? sklad?.Sifra : null;
+                var skladiste = Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(ZALVERO.Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out Models.Skladiste sklad) ? sklad?.Sifra : null;
                 var result = await App.Taskmania.SelectSkladiste(Navigation, false, 0, skladiste);
                 // Only a selection that parses is stored, so cancelling keeps the previous working
                 // warehouse.
                 if (Helpers.DataHelper.TryParseStringToSkladiste(result, out Models.Skladiste skladiste1))
                 {
-                    Helpers.KeyValueHelper.InsertOrUpdate(Shared.Constants.TypeOfKey.RadnoSkladisteInfo, result);
+                    Helpers.KeyValueHelper.InsertOrUpdate(ZALVERO.Shared.Constants.TypeOfKey.RadnoSkladisteInfo, result);
                     return skladiste1.Sifra;
                 }
                 else
@@ -216,7 +216,7 @@ namespace ZALVERO.Views.Info
         /// </summary>
         private async Task<bool> RadnoSkladisteCheck()
         {
-            if (!Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out _))
+            if (!Helpers.DataHelper.TryParseStringToSkladiste(Helpers.KeyValueHelper.GetValueByKey(ZALVERO.Shared.Constants.TypeOfKey.RadnoSkladisteInfo), out _))
             {
                 var r = await OdabirRadnogSkladista();
                 if (string.IsNullOrWhiteSpace(r))

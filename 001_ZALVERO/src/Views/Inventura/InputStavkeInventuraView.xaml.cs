@@ -7,7 +7,7 @@ using ZALVERO.Interfaces;
 using ZALVERO.Models;
 using ZALVERO.Models.SolnevanJson;
 using ZALVERO.ViewModels.Inventura;
-using static ZALVERO.Shared.Constants;
+using ZALVERO.Shared.Constants;
 using System.Globalization;
 
 namespace ZALVERO.Views.Inventura

@@ -1,9 +1,6 @@
 using System;
 using ZALVERO.Helpers;
-using ZALVERO.Models.Abstractions;
-using ZALVERO.Models.Data;
 using ZALVERO.Models.Dto;
-using ZALVERO.Models.Rest;
 using ZALVERO.Shared.Constants;
 using ZALVERO.ViewModels.Manager;
 using Xamarin.Forms;

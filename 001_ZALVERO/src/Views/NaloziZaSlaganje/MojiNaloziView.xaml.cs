@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using ZALVERO.Models;
 using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.ViewModels;
 using ZALVERO.Helpers;

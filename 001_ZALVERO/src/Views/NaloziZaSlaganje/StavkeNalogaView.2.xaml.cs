@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALVERO.Views.NaloziZaSlaganje
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StavkeNalogaView : ContentPage
     {
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using ZXing.Net.Mobile.Forms;
 
@@ -13,7 +14,6 @@ using ZALVERO.Shared.Constants;
 using ZALVERO.Shared.Utils;
 
 using ZALVERO.Helpers;
-using ZALVERO.Models.XamForms;
 using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.ViewModels;
 using ZALVERO.Views.Shared.SerijskiLot;

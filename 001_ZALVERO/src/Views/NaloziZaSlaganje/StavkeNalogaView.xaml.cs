@@ -10,7 +10,7 @@ using ZALVERO.ViewModels;
 using ZALVERO.Models.Shared;
 using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.Helpers;
-using static ZALVERO.Shared.Constants;
+using ZALVERO.Shared.Constants;
 
 namespace ZALVERO.Views.NaloziZaSlaganje
 {
@@ -217,6 +217,15 @@ namespace ZALVERO.Views.NaloziZaSlaganje
         }
 
         #endregion
+
+        /// <summary>
+        /// Event: Dvostruki dodir retka - složena količina se izjednačava s traženom
+        /// </summary>
+        private void ItemTapped(object sender, EventArgs e)
+        {
+            if (!IsBusy && ((BindableObject)sender).BindingContext is StavkaNalogaZaSlaganje stavka)
+                viewModel.LevelCommand.Execute(stavka);
+        }
 
         /// <summary>
         /// Event: Dodatne šifre - Klik

@@ -36,7 +36,7 @@ namespace ZALVERO.Views.Narudzba
 
             StavkeViewModel = vm;
             // Warehouses whose stock rows are listed under the item come from this stored setting.
-            string selectedSkladistaInput = KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.SkladistaZaliheNAR);
+            string selectedSkladistaInput = KeyValueHelper.GetValueByKey(ZALVERO.Shared.Constants.TypeOfKey.SkladistaZaliheNAR);
             SelectedSkladista = DataHelper.GetSkladistaFromString(selectedSkladistaInput);
 
             //mode selection
@@ -46,7 +46,7 @@ namespace ZALVERO.Views.Narudzba
                 ConfirmButton.Text = "Dodaj stavku";
                 BtnDelete.IconImageSource = null;
                 BtnDelete.IsEnabled = false;
-                AutoProvjeraSwitch.IsToggled = KeyValueHelper.GetBoolByKey(Shared.Constants.TypeOfKey.AutoProvjeraArtikla, false);
+                AutoProvjeraSwitch.IsToggled = KeyValueHelper.GetBoolByKey(ZALVERO.Shared.Constants.TypeOfKey.AutoProvjeraArtikla, false);
                 // Hooked after the stored value is applied, so restoring it neither saves it again
                 // nor starts a check.
                 AutoProvjeraSwitch.Toggled += AutoProvjeraSwitch_Toggled;

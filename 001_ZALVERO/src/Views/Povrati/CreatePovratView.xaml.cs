@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Constants = ZALVERO.Shared.Constants;
 
 namespace ZALVERO.Views.Povrati {
 

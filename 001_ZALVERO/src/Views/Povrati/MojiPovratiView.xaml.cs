@@ -2,7 +2,6 @@ using ZALVERO.Models;
 using ZALVERO.Models.Dto.Dokumenti;
 using ZALVERO.Models.Povrati;
 using ZALVERO.ViewModels.Povrati;
-using ZALVERO.Views.Prodaja;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using ZALVERO.Helpers;
 using ZALVERO.Models;
 using ZALVERO.Shared.Constants;
-using ZALVERO.Shared.Controls;
 using ZALVERO.Shared.Utils;
 using ZALVERO.ViewModels.Povrati;
 

@@ -2,7 +2,6 @@ namespace ZALVERO.Views.Povrati
 {
     using ZALVERO.Helpers;
     using ZALVERO.Models.Dto.Dokumenti;
-    using ZALVERO.Models.General;
     using ZALVERO.Models.Povrati;
     using ZALVERO.Shared.Constants;
     using ZALVERO.ViewModels.Povrati;
@@ -29,7 +28,7 @@ namespace ZALVERO.Views.Povrati
         public StavkePovrataView(Povrat povrat)
         {
             InitializeComponent();
-            _ = ViewHelper.SetAIText(this, MainLayout, "Molimo pričekajte...");
+            ViewHelper.SetAIText(this, MainLayout, "Molimo pričekajte...");
 
             ViewModel = new StavkePovrataViewModel(Navigation, povrat);
             BindingContext = ViewModel;
@@ -49,7 +48,7 @@ namespace ZALVERO.Views.Povrati
             //#1 provjera da ima bar jednu stavku
             if (!ViewModel.Stavke.Any())
             {
-                _ = await DisplayAlert("Napomena", "Dokument nije moguće poslati bez stavki.\n\nHint: Dodajte stavku ili stavke kako biste mogli nastaviti dalje.", "OK");
+                await DisplayAlert("Napomena", "Dokument nije moguće poslati bez stavki.\n\nHint: Dodajte stavku ili stavke kako biste mogli nastaviti dalje.", "OK");
                 IsBusy = false;
                 return;
             }
@@ -65,7 +64,7 @@ namespace ZALVERO.Views.Povrati
             if (ViewModel.Stavke.Any(s => s.SerijskiLotColor == ColorZALVERO.Alert && s.SerijskiLot == VodenjeRobe.Lot))
             {
                 StavkaPovrata stavka = ViewModel.Stavke.FirstOrDefault(s => s.SerijskiLotColor == ColorZALVERO.Alert && s.SerijskiLot == VodenjeRobe.Lot);
-                _ = await DisplayAlert("Upozorenje", $"Na stavci nije upisana ispravna količina lotova.\n\n" +
+                await DisplayAlert("Upozorenje", $"Na stavci nije upisana ispravna količina lotova.\n\n" +
                                                     $"Broj: {stavka.RedniBroj}\nNaziv: {stavka.Naziv}\n" +
                                                     $"Količina: {stavka.Kolicina}\n" +
                                                     $"Količina lotova: {stavka.SerijskiLotKolicine}\n\n" +
@@ -85,7 +84,7 @@ namespace ZALVERO.Views.Povrati
                 if (ViewModel.Stavke.Any(s => s.SerijskiLotColor == ColorZALVERO.Alert && s.SerijskiLot == VodenjeRobe.Serijski))
                 {
                     StavkaPovrata stavka = ViewModel.Stavke.FirstOrDefault(s => s.SerijskiLotColor == ColorZALVERO.Alert && s.SerijskiLot == VodenjeRobe.Serijski);
-                    _ = await DisplayAlert("Upozorenje", $"Na stavci nije upisana ispravna količina serijskih.\n\n" +
+                    await DisplayAlert("Upozorenje", $"Na stavci nije upisana ispravna količina serijskih.\n\n" +
                                                         $"Broj: {stavka.RedniBroj}\nNaziv: {stavka.Naziv}\n" +
                                                         $"Količina: {stavka.Kolicina}\n" +
                                                         $"Količina serijskih: {stavka.SerijskiLotKolicine}\n\n" +
@@ -118,7 +117,7 @@ namespace ZALVERO.Views.Povrati
                 // The e-mail result is ignored, so the page pops either way.
                 if (page.DeletePovrat(ViewModel.CurrentPovrat))
                 {
-                    _ = await EmailHelper.SendDokument(ViewModel.CurrentPovrat);
+                    await EmailHelper.SendDokument(ViewModel.CurrentPovrat);
                     _ = await Navigation.PopAsync();
                 }
             }

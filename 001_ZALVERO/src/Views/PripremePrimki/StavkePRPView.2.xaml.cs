@@ -6,8 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using ZALVERO.ViewModels;
 using ZALVERO.Models;
-using ZALVERO.Services;
-using ZALVERO.Shared.Classes;
 using Newtonsoft.Json;
 using ZALVERO.Shared.Constants;
 using ZXing;

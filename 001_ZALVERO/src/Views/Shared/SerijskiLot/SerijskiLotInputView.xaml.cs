@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZALVERO.Helpers;
+using Constants = ZALVERO.Shared.Constants;
 
 namespace ZALVERO.Views.Shared.SerijskiLot
 {
