@@ -5,6 +5,7 @@ using ZALVERO.Models.NaloziZaSlaganje;
 using ZALVERO.Models.PripremePrimki;
 using ZALVERO.Models.Shared;
 using ZALVERO.Shared;
+using Constants = ZALVERO.Shared.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ using Xamarin.Forms.Internals;
 using System.Linq;
 using ZALVERO.Models.Povrati;
 
+[assembly: Dependency(typeof(ZALVERO.Droid.FileHelper))]
 namespace ZALVERO.Droid
 {
     /// <summary>

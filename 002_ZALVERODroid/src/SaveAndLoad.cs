@@ -692,6 +692,8 @@ namespace ZALVERO.Droid
             catch (Exception e) { DependencyService.Get<Interfaces.IMessage>().ShortAlert("Greška: " + e); }
         }
 
+        public void FindAndReplaceInvV1(string dirName, string filename, int index, Models.Kosara k) => FindAndReplaceInv(dirName, filename, index, k.SifraKosare, k.Kolicina, k.Izvor, k.Napomena, k.Naziv);
+
         /// <summary>
         /// Returns the name of whichever file GetFiles lists first, without ".csv". At least one
         /// file must exist, or indexing throws.

@@ -9,7 +9,7 @@ using Xamarin.Forms.Internals;
 [assembly: Dependency(typeof(SqlImplementation))]
 namespace ZALVERO.Droid
 {
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class SqlImplementation : Interfaces.ISql
     {
         string _error;
