@@ -16,7 +16,7 @@ namespace ZALVERO.Tests
     /// Starts the back-end replacement on a free loopback port and the app through MainActivity,
     /// with HOME at a temp folder emptied for each test, and acts on the pages as a user does.
     /// </summary>
-    public sealed class Aplikacija : IDisposable
+    public sealed partial class Aplikacija : IDisposable
     {
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "zalvero-tests-" + Environment.ProcessId);
         public const string Pin = "1234";
@@ -80,11 +80,11 @@ namespace ZALVERO.Tests
             Alat("Dodaj");
             CekajStranicu<SettingsPage>();
             var unosi = Unosi();
-            // URL, Web šifra, Ime, Prezime, Naziv, Korisnik, Wand šifra
-            Upisi(unosi[0], Url);
-            Upisi(unosi[1], k.WebSifra);
+            // Naziv, URL Adresa, Ime, Prezime, Web šifra, Korisnik, Wand šifra
+            Upisi(unosi[1], Url);
             Upisi(unosi[2], k.Ime);
             Upisi(unosi[3], k.Prezime);
+            Upisi(unosi[4], k.WebSifra);
             Upisi(unosi[5], k.Login);
             Upisi(unosi[6], k.WandSifra);
             Alat("Spremi");
