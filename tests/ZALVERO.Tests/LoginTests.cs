@@ -1,5 +1,6 @@
 using AndroidStandIn;
 using Plugin.Fingerprint;
+using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -70,7 +71,8 @@ namespace ZALVERO.Tests
         {
             using var app = Aplikacija.Pokreni();
             Android.App.Activity zatvorena = null;
-            Launcher.Finished += a => zatvorena = a;
+            Action<Android.App.Activity> zatvori = a => zatvorena = a;
+            Launcher.Finished += zatvori;
 
             app.Natrag();
             app.CekajDijalog("Želite li se odjaviti iz aplikacije?");
@@ -79,6 +81,7 @@ namespace ZALVERO.Tests
             app.Odgovori(d => "DA");
             app.Alat("Izlaz");
             app.Cekaj(() => zatvorena != null, "zatvaranje aplikacije");
+            Launcher.Finished -= zatvori;
         }
     }
 }

@@ -36,14 +36,15 @@ namespace ZALVERO.Tests
             Postavke(app);
             var picker = Aplikacija.Na(() => Aplikacija.Nadji<Picker>(app.Vrh, p => p.Title == "Izbor profila"));
             Assert.Equal(1, Aplikacija.Na(() => picker.SelectedIndex));
+            Aplikacija.Na(() => KeyValueHelper.InsertOrUpdate(TypeOfKey.SifraPOS, "POS1"));
             Aplikacija.Na(() => picker.SelectedIndex = 0);
             Aplikacija.Na(() => Aplikacija.Nadji<Switch>(app.Vrh).IsToggled = true);
             app.Natrag();
             app.CekajStranicu("Izbornik");
 
             Assert.Equal("Ana (Ana Horvat)", Aplikacija.Na(() => IzbornikPage.NaslovSlimLabel.Text));
-            Assert.Equal(("ana", "0", "1"), Aplikacija.Na(() => (App.CurrentProfil.Login,
-                KeyValueHelper.GetValueByKey(TypeOfKey.AktivniProfil), KeyValueHelper.GetValueByKey(TypeOfKey.BiometricAuthentication))));
+            Assert.Equal(("ana", "0", "", "1"), Aplikacija.Na(() => (App.CurrentProfil.Login, KeyValueHelper.GetValueByKey(TypeOfKey.AktivniProfil),
+                KeyValueHelper.GetValueByKey(TypeOfKey.SifraPOS), KeyValueHelper.GetValueByKey(TypeOfKey.BiometricAuthentication))));
         }
 
         [Fact]
@@ -235,6 +236,7 @@ namespace ZALVERO.Tests
             app.CekajDijalog("Dokumenti su poslani.");
             var poslano = app.Stanje.Outbox.Single(o => o.Vrsta == "Datoteka");
             Assert.Equal("A1;2,00", File.ReadAllText(poslano.Datoteka));
+            Assert.EndsWith("-NAR_Kupac_260101-120000.csv", poslano.Datoteka);
             Assert.Contains("kor=Ana%20Horvat", poslano.Naslov);
         }
 
