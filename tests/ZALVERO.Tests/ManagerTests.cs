@@ -15,9 +15,12 @@ namespace ZALVERO.Tests
     public class ManagerTests
     {
         /// <summary>Profiles "Ivo" and "Test" (Ana, active), then Izbornik "Manager".</summary>
-        static Aplikacija Manager()
+        static Aplikacija Manager(Action<State> pripremi = null)
         {
             var app = Aplikacija.Pokreni();
+            if (pripremi != null)
+                lock (app.Stanje.Lock)
+                    pripremi(app.Stanje);
             app.DodajProfil(Aplikacija.Ivo, "Ivo");
             app.DodajProfil(Aplikacija.Ana);
             app.Klik("Manager");
@@ -105,7 +108,7 @@ namespace ZALVERO.Tests
             var lista = Aplikacija.Na(() => Aplikacija.Nadji<CollectionView>(view));
             string Prikaz() => Aplikacija.Na(() => string.Join(" | ", lista.ItemsSource.Cast<PrometPOS>().Select(p => $"{p.Sifra} {p.Naziv} {p.Iznos:0.00}")));
             Assert.Equal("POS1 Blagajna 1 Split 3.57 | POS2 Blagajna 2 Zagreb 238.00", Prikaz());
-            Assert.Contains($"{241.57m:N2} EUR", app.Tekstovi());
+            Assert.Contains(Aplikacija.Na(() => $"{241.57m:N2} EUR"), app.Tekstovi());
 
             Aplikacija.Na(() => Aplikacija.Nadji<Picker>(view).SelectedItem = "Iznos silazno");
             Assert.Equal("POS2 Blagajna 2 Zagreb 238.00 | POS1 Blagajna 1 Split 3.57", Prikaz());
@@ -115,7 +118,7 @@ namespace ZALVERO.Tests
                 Racun(app, "POS1", 100, 1.50m);
             app.Alat("Refresh");
             app.Cekaj(() => Prikaz() == "POS2 Blagajna 2 Zagreb 238.00 | POS1 Blagajna 1 Split 153.57", "osvježen promet");
-            Assert.Contains($"{391.57m:N2} EUR", app.Tekstovi());
+            Assert.Contains(Aplikacija.Na(() => $"{391.57m:N2} EUR"), app.Tekstovi());
         }
 
         /// <summary>A till's sale of today as the back-end books it (job 24 sends them).</summary>
@@ -167,13 +170,114 @@ namespace ZALVERO.Tests
             var red = Aplikacija.Na(() => lista.ItemsSource.Cast<IOSVisual>().First());
             app.Dodirni(lista, red);
             Assert.True(red.IsVisible);
-            Assert.Equal("Dospjelo", red.Iznos11Title);
+            var redak = Aplikacija.Na(() => { var c = (ViewCell)lista.ItemTemplate.CreateContent(); c.BindingContext = red; return c.View; });
+            var tekst = Aplikacija.Na(() => Aplikacija.Svi(redak).OfType<Label>().Select(l => l.Text).ToList());
+            Assert.True(Aplikacija.Na(() => Aplikacija.Svi(redak).OfType<Grid>().All(g => g.IsVisible)));
+            Assert.Equal(new[] { "Trgovina Mala j.d.o.o.", "300,00 EUR", "Dospjelo" }, tekst.Take(3));
+            Assert.Contains("Duguje", tekst);
 
             // a new invoice in the ledger shows after Refresh (the report is generated again)
             Knjizi(app, "1200", 12, "2025-08-01", 100);
             app.Alat("Refresh");
             app.Cekaj(() => Redovi(ios).Contains("Trgovina Mala j.d.o.o.=400"), "osvježen IOS");
             CekajSlobodno(app);
+        }
+
+        [Fact]
+        public void AgeingReportKeepsDueItemsByTheDueColumnAndTakesASingleAccountWithoutAsking()
+        {
+            using var app = Manager();
+
+            app.Tapni("Potraživanja", 1);
+            IzaberiKonto(app, "1200");
+            var dosp = app.CekajStranicu<IOSPage>();
+            CekajSlobodno(app);
+            Assert.Equal("Dospijeća", dosp.Title);
+            Assert.Equal(new[] { "Ukupno dospjelo:", "1.050,00 EUR", "Ukupno nedospjelo:", "1.200,00 EUR", "Ukupno dugovanje: ", "2.250,00 EUR" },
+                app.Tekstovi().SkipWhile(x => x != "Ukupno dospjelo:").Take(6));
+            Assert.Equal("1200", Aplikacija.Na(() => Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.Dospijeca_KontoPotrazivanja)));
+
+            Aplikacija.Na(() => Aplikacija.Nadji<Switch>(dosp).IsToggled = true);
+            CekajSlobodno(app);
+            Assert.Equal(new[] { "Kupac Centrala d.o.o.=1550", "Trgovina Mala j.d.o.o.=300" }, Redovi(dosp));
+            Assert.Equal(new[] { "Ukupno dospjelo:", "1.050,00 EUR", "Ukupno nedospjelo:", "800,00 EUR" },
+                app.Tekstovi().SkipWhile(x => x != "Ukupno dospjelo:").Take(4));
+
+            app.Natrag();
+            app.CekajStranicu("Manager");
+            app.Tapni("Dugovanja", 1);
+            app.Cekaj(() => app.Vrh is IOSPage p && p != dosp, "Dospijeća dugovanja");
+            CekajSlobodno(app);
+            Assert.Contains("2200", app.Tekstovi());
+            Assert.Equal(new[] { "Dobavljac Veliki d.d.=1700" }, Redovi(app.Vrh));
+            Assert.Equal(new[] { "Ukupno dospjelo:", "1.000,00 EUR", "Ukupno nedospjelo:", "700,00 EUR" },
+                app.Tekstovi().SkipWhile(x => x != "Ukupno dospjelo:").Take(4));
+        }
+
+        [Fact]
+        public void SavedAccountAndStoredReportAreReusedAndAccountAndProfileCanBeChanged()
+        {
+            using var app = Manager();
+
+            // backing out of the account picker leaves the menu free
+            app.Tapni("Potraživanja");
+            app.CekajStranicu<SelectKontaView>();
+            app.Natrag();
+            app.CekajStranicu("Manager");
+            CekajSlobodno(app);
+
+            app.Tapni("Potraživanja");
+            IzaberiKonto(app, "1201");
+            var ios = app.CekajStranicu<IOSPage>();
+            CekajSlobodno(app);
+            Assert.Equal(new[] { "Kupac Centrala - Poslovnica Split=640" }, Redovi(ios));
+            var generirano = app.Tekstovi().Single(x => x.StartsWith("Generirano:"));
+            app.Natrag();
+            app.CekajStranicu("Manager");
+
+            // the next open asks for no account and shows the report stored under a day ago
+            Knjizi(app, "1201", 11, "2025-08-01", 60);
+            app.Tapni("Potraživanja");
+            ios = app.CekajStranicu<IOSPage>();
+            CekajSlobodno(app);
+            Assert.Equal(new[] { "Kupac Centrala - Poslovnica Split=640" }, Redovi(ios));
+            Assert.Contains(generirano, app.Tekstovi());
+
+            app.Alat("Promijeni konto");
+            IzaberiKonto(app, "1200");
+            app.Cekaj(() => Redovi(ios).Length == 3, "IOS konta 1200");
+            CekajSlobodno(app);
+            Assert.Contains("1200", app.Tekstovi());
+            Assert.Equal("1200", Aplikacija.Na(() => Helpers.KeyValueHelper.GetValueByKey(Shared.Constants.TypeOfKey.IOS_KontoPotrazivanja)));
+
+            // Ivo's profile: the report is asked for again under his login, which lacks right 9
+            lock (app.Stanje.Lock)
+                app.Stanje.Data.Korisnici.Single(k => k.Login == "ivo").Prava.Remove(9);
+            app.Odaberi(Aplikacija.Na(() => Aplikacija.Nadji<Picker>(ios)), "Ivo");
+            app.CekajDijalog("nedostaje pravo broj 9");
+            CekajSlobodno(app);
+            Assert.Contains("Ivo", app.Tekstovi());
+        }
+
+        [Fact]
+        public void AnOlderWandOffersOnlyTheDefaultReceivableReport()
+        {
+            using var app = Manager(s => s.Data.Postavke.Verzija = 2206020);
+
+            app.Tapni("Stanje POS Blagajni");
+            app.CekajDijalog("staroj verziji v.2206020");
+            app.Tapni("Dugovanja");
+            app.Cekaj(() => Dialogs.All.Count(d => (d.Message ?? "").Contains("staroj verziji")) == 2, "drugo upozorenje");
+            CekajSlobodno(app);
+            Assert.Equal("Manager", app.Vrh.Title);
+
+            // no account picker: the back-end's default receivable account, no "Promijeni konto"
+            app.Tapni("Potraživanja");
+            var ios = app.CekajStranicu<IOSPage>();
+            CekajSlobodno(app);
+            Assert.Equal(3, Redovi(ios).Length);
+            Assert.Contains("2.250,00 EUR", app.Tekstovi());
+            Assert.DoesNotContain(ios.ToolbarItems, t => t.Text == "Promijeni konto");
         }
     }
 }

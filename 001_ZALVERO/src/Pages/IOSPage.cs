@@ -519,7 +519,7 @@ namespace ZALVERO.Pages
 
                 if (GenerateReport(info))
                 {
-                    json = await SolnevanHelper.GenerateReportIOS(this, ReportType, SelectedKonto, info);
+                    json = await SolnevanHelper.GenerateReportIOS(this, ReportType, SelectedKonto, CurrentInfo);
                 }
                 else
                 {
