@@ -31,6 +31,8 @@ namespace ZALVERO.Tests
             Assert.Contains("1001", t);
             Assert.Contains("3850001000011", t);
             Assert.Contains("0000101", t);
+            Assert.Contains("A-01-01", t);
+            Assert.Contains(Broj("12.00"), t);
             Assert.Contains("VP cijena:", t);
             Assert.Contains(Cijena(0.80m), t);
             // Rezervirano, Raspoloživo, Ukupno; Min, Opt, Max
