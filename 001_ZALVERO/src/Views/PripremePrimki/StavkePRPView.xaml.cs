@@ -409,7 +409,9 @@ namespace ZALVERO.Views.PripremePrimki
                         //Mala stanka između skeniranja uskaldu sa pronalaskom
                         await Task.Delay(750);
 
-                        _isScanning = _scannerView.IsAnalyzing = true;
+                        // Leaving the page (e.g. for the lot page) during the pause releases the camera view.
+                        if (_scannerView != null)
+                            _isScanning = _scannerView.IsAnalyzing = true;
                     }
                 }
             });
