@@ -20,9 +20,7 @@ namespace ZALVERO.Tests
             var view = OtvoriPripreme(app, "0000101");
 
             app.Klik("Dodaj dokument");
-            var izbor = app.CekajStranicu<MultiSelectPRPView>();
-            var cv = Aplikacija.Na(() => Aplikacija.Nadji<CollectionView>(izbor));
-            Aplikacija.Na(() => cv.SelectedItems = new System.Collections.Generic.List<object>(((PripremePrimkiViewModel)izbor.BindingContext).PripremaPrimkeCollection));
+            OznaciSve(app.CekajStranicu<MultiSelectPRPView>());
             app.Klik("Preuzmi pripreme primki (1)");
             app.CekajToast("Preuzeto priprema primki:1");
             app.CekajStranicu<MojePripremePrimkiView>();
@@ -49,7 +47,7 @@ namespace ZALVERO.Tests
 
             // 4D Wand hands 201 to Ana; the refresh brings it in with its lines.
             lock (app.Stanje.Lock) { var d = app.Stanje.Dokument(201); d.Status = "Preuzet"; d.Korisnik = "ana"; }
-            Aplikacija.Na(() => ((IMenuItemController)view.ToolbarItems.First(t => t.IconImageSource is FileImageSource f && f.File == "refresh")).Activate());
+            Osvjezi(view);
             app.Cekaj(() => ((PripremePrimkiViewModel)view.BindingContext).PripremaPrimkeCollection.Count == 1, "osvježavanje");
             Assert.Equal(3, ((PripremePrimkiViewModel)view.BindingContext).PripremaPrimkeCollection[0].Stavke.Count);
 
@@ -136,9 +134,7 @@ namespace ZALVERO.Tests
             var vm = (PripremePrimkiViewModel)view.BindingContext;
 
             app.Klik("Dodaj dokument");
-            var izbor = app.CekajStranicu<MultiSelectPRPView>();
-            var cv = Aplikacija.Na(() => Aplikacija.Nadji<CollectionView>(izbor));
-            Aplikacija.Na(() => cv.SelectedItems = new System.Collections.Generic.List<object>(((PripremePrimkiViewModel)izbor.BindingContext).PripremaPrimkeCollection));
+            OznaciSve(app.CekajStranicu<MultiSelectPRPView>());
             lock (app.Stanje.Lock) { var d = app.Stanje.Dokument(201); d.Status = "Preuzet"; d.Korisnik = "ivo"; }
             app.Klik("Preuzmi pripreme primki (1)");
             Assert.Contains("Dokument je preuzeo korisnik ivo", app.CekajDijalog("Sljedeće pripreme primki trenutno nije moguće preuzeti").Message);
@@ -149,7 +145,7 @@ namespace ZALVERO.Tests
             // Held by Ana, then released in 4D Wand: opening it drops it.
             lock (app.Stanje.Lock) app.Stanje.Dokument(201).Korisnik = "ana";
             app.Odgovori(d => true);
-            Aplikacija.Na(() => ((IMenuItemController)view.ToolbarItems.First(t => t.IconImageSource is FileImageSource f && f.File == "refresh")).Activate());
+            Osvjezi(view);
             app.Cekaj(() => (vm = (PripremePrimkiViewModel)view.BindingContext).PripremaPrimkeCollection.Count == 1, "osvježavanje");
             lock (app.Stanje.Lock) { var d = app.Stanje.Dokument(201); d.Status = "Slobodan"; d.Korisnik = ""; }
             Aplikacija.Na(() => vm.TapCommand.Execute(vm.PripremaPrimkeCollection[0]));
@@ -253,12 +249,20 @@ namespace ZALVERO.Tests
             lock (app.Stanje.Lock) { var d = app.Stanje.Dokument(prpId); d.Status = "Preuzet"; d.Korisnik = "ana"; }
             var view = OtvoriPripreme(app, "0000101");
             app.Odgovori(d => true);
-            Aplikacija.Na(() => ((IMenuItemController)view.ToolbarItems.First(t => t.IconImageSource is FileImageSource f && f.File == "refresh")).Activate());
+            Osvjezi(view);
             var vm = (PripremePrimkiViewModel)null;
             app.Cekaj(() => (vm = (PripremePrimkiViewModel)view.BindingContext).PripremaPrimkeCollection.Count == 1, "osvježavanje");
             Aplikacija.Na(() => vm.TapCommand.Execute(vm.PripremaPrimkeCollection.First(p => p.PrpId == prpId)));
             return app.CekajStranicu<StavkePRPView>();
         }
+
+        /// <summary>The refresh icon of "Pripreme primki".</summary>
+        static void Osvjezi(MojePripremePrimkiView view) =>
+            Aplikacija.Na(() => ((IMenuItemController)view.ToolbarItems.First(t => t.IconImageSource is FileImageSource f && f.File == "refresh")).Activate());
+
+        /// <summary>Every free PRP listed is selected (CollectionView rows are not realized).</summary>
+        static void OznaciSve(MultiSelectPRPView izbor) => Aplikacija.Na(() =>
+            Aplikacija.Nadji<CollectionView>(izbor).SelectedItems = ((PripremePrimkiViewModel)izbor.BindingContext).PripremaPrimkeCollection.Cast<object>().ToList());
 
         static (string, string) Dokument(Aplikacija app, int id)
         {
