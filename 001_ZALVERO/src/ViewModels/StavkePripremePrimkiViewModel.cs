@@ -187,7 +187,8 @@ namespace ZALVERO.ViewModels
             }
         }
 
-        // The row buttons of StavkePRPView.xaml: the parameter is the row's _stavkaEditLayout, whose BindingContext is the line.
+        // The row buttons of StavkePRPView.xaml. Their parameter is the row's _stavkaEditLayout,
+        // whose BindingContext is the line.
         public ICommand ButtonClickAtribut => new Command<View>(v => Navigation.PushAsync(new SerijskiLotListView((StavkaPripremePrimke)v.BindingContext)));
         public ICommand ButtonClickedSubstract => new Command<View>(v => { ((StavkaPripremePrimke)v.BindingContext).Kolicina--; UpdateStavka(v.BindingContext); });
         public ICommand ButtonClickedAdd => new Command<View>(v => { ((StavkaPripremePrimke)v.BindingContext).Kolicina++; UpdateStavka(v.BindingContext); });
