@@ -159,11 +159,11 @@ namespace ZALVERO.Views.Povrati {
 
         /// <summary>
         /// Maps the picker position back to a type by the order items were added in
-        /// SetDefaultValues.
+        /// SetDefaultValues: position 0 is KOU when it is the only type offered.
         /// </summary>
         void UpdateTip() {
             if (TipPicker.SelectedIndex == 0)
-                Tip = TipDokumenta.STO;
+                Tip = ViewModel.Pravo_STO ? TipDokumenta.STO : TipDokumenta.KOU;
             else if (TipPicker.SelectedIndex == 1)
                 Tip = TipDokumenta.KOU;
         }
