@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using AndroidStandIn;
