@@ -41,6 +41,7 @@ namespace ZALVERO.Views.NaloziZaSlaganje
 		public StavkeNalogaView(NalogZaSlaganje nalog)
 		{
 			InitializeComponent();
+			stavkeCollectionView.ItemTemplate = new DataTemplate(LoadStavkaTemplate);
 
 			CreateScannerOnMainThread();
 
@@ -81,6 +82,7 @@ namespace ZALVERO.Views.NaloziZaSlaganje
 		public StavkeNalogaView(List<NalogZaSlaganje> listaNaloga)
 		{
 			InitializeComponent();
+			stavkeCollectionView.ItemTemplate = new DataTemplate(LoadStavkaTemplate);
 
 			CreateScannerOnMainThread();
 
