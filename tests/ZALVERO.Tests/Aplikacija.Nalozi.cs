@@ -92,7 +92,7 @@ namespace ZALVERO.Tests
         /// <summary>The user leaves a field (what the renderer reports as focus moves away).</summary>
         public static void OstaviPolje(VisualElement polje) => Na(() =>
         {
-            var kljuc = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var kljuc = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             polje.SetValue(kljuc, true);
             polje.SetValue(kljuc, false);
         });

@@ -19,7 +19,7 @@ namespace ZALVERO.Tests
             using var app = Aplikacija.Pokreni();
             app.DodajProfil(Aplikacija.Ana);
             var moji = app.OtvoriNaloge();
-            Assert.Equal("0000101", Aplikacija.Na(() => Aplikacija.Nadji<Label>(moji, l => l.Text == "0000101")?.Text));
+            Assert.Equal("0000101", Aplikacija.Na(() => moji.FindByName<Label>("AktivnoSkladisteSifraLabel").Text));
 
             app.PreuzmiNaloge(1, 2);
             var vm = Vm(moji);
@@ -40,11 +40,20 @@ namespace ZALVERO.Tests
             app.Cekaj(() => Aplikacija.Na(() => vm.Nalozi.Count) == 1, "oslobađanje");
             Assert.Equal("Slobodan", app.Stanje.Data.Dokumenti.Single(d => d.Id == 102).Status);
 
-            // Refresh reloads the user's taken orders (the kept one keeps its local copy).
+            // Refresh loads the user's orders from the back-end: order 2, given to Ana there, comes back with its lines.
+            lock (app.Stanje.Lock) { var n = app.Stanje.Data.Dokumenti.Single(d => d.Id == 102); n.Status = "Preuzet"; n.Korisnik = "ana"; }
             app.Odgovori(d => d.Cancel == "NE" ? "DA" : null);
             Aplikacija.Na(() => ((IMenuItemController)moji.ToolbarItems[0]).Activate());
             app.Cekaj(() => Aplikacija.Na(() => moji.BindingContext != vm && !moji.IsBusy), "osvježavanje");
-            Assert.Equal(new[] { 1 }, Aplikacija.Na(() => Vm(moji).Nalozi.Select(n => n.Broj).ToArray()));
+            Assert.Equal(new[] { 1, 2 }, Aplikacija.Na(() => Vm(moji).Nalozi.Select(n => n.Broj).ToArray()));
+            Assert.Single(Vm(moji).Nalozi[1].Stavke);
+
+            // The back office frees order 1: tapping it tells the user and drops the local copy.
+            lock (app.Stanje.Lock) app.Stanje.Data.Dokumenti.Single(d => d.Id == 101).Status = "Slobodan";
+            Aplikacija.Na(() => Vm(moji).TapCommand.Execute(Vm(moji).Nalozi[0]));
+            app.CekajDijalog("Nalog kojeg želite slagati je oslobođen u 4D Wandu");
+            app.Cekaj(() => Vm(moji).Nalozi.Count == 1 && !moji.IsBusy, "brisanje oslobođenog naloga");
+            Assert.Equal(2, NalogZaSlaganje.GetNalogZaSlaganjeListByProfilIDAndSkladiste("0000101").Single().Broj);
         }
 
         [Fact]
@@ -106,6 +115,16 @@ namespace ZALVERO.Tests
             Assert.Equal(5, jogurt.SlozenaKolicina);
             app.Natrag();
             app.CekajStranicu<StavkeNalogaView>();
+            app.Cekaj(() => !stranica.IsBusy, "povratak na stavke");
+
+            // Typing a picked quantity above the requested one warns, and the quantity is kept.
+            var busilica = vm.CurrentNalog.Stavke[2];
+            var kolicina = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Aplikacija.RedakNaloga(stranica, busilica)));
+            app.Upisi(kolicina, "2");
+            Aplikacija.OstaviPolje(kolicina);
+            app.CekajDijalog("Složena količina je veća od tražene!");
+            app.Cekaj(() => !stranica.IsBusy, "spremanje količine");
+            Assert.Equal(2, busilica.SlozenaKolicina);
 
             // Info shows the order's header.
             app.Alat("Info");
@@ -161,9 +180,9 @@ namespace ZALVERO.Tests
             Assert.Equal(("Zatvoren", "Paleta 2"), (dok.Status, dok.Napomena));
             Assert.Equal(new decimal?[] { 12, 0, 1 }, dok.Stavke.Select(x => x.Obradjeno).ToArray());
             Assert.Equal(488m, app.Stanje.NaStanju(1, "0000101"));
-            Assert.Contains(app.Stanje.Outbox, o => o.Vrsta == "Email");
+            Assert.Contains(app.Stanje.Outbox, o => o.Vrsta == "Email" && o.Naslov == "NalogZaSlaganje: 1 - Kupac Centrala d.o.o.");
             Assert.Empty(Vm(moji).Nalozi);
-            Assert.Empty(ZALVERO.Models.NaloziZaSlaganje.NalogZaSlaganje.GetNalogZaSlaganjeListByProfilIDAndSkladiste("0000101"));
+            Assert.Empty(NalogZaSlaganje.GetNalogZaSlaganjeListByProfilIDAndSkladiste("0000101"));
         }
     }
 }
