@@ -51,6 +51,7 @@ namespace ZALVERO.Tests
             Assert.Equal("5", Aplikacija.Na(() => unos.FindByName<Entry>("NumInput").Text));
             app.Klik("OK");
             app.CekajStranicu<SerijskiLotListView>();
+            app.Cekaj(() => !lista.IsBusy, "popis");
             Assert.Equal(5m, Vm(lista).SumaKolicina);
 
             // One more would pass the picked quantity: refused.
