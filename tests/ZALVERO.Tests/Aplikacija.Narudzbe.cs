@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using ZALVERO.Models.ListViewItem;
+using ZALVERO.Pages;
+
+namespace ZALVERO.Tests
+{
+    /// <summary>Helpers for the order and stock-count jobs (issue 6).</summary>
+    public sealed partial class Aplikacija
+    {
+        /// <summary>From the main menu: "Narudžba", then waits until the partner list is filled.</summary>
+        public ListView OtvoriPartnere()
+        {
+            Klik("Narudžba");
+            CekajStranicu<IzborPartneraPage>();
+            var lista = Na(() => Nadji<ListView>(Vrh));
+            Cekaj(() => !Vrh.IsBusy && Redovi<PartnerItem>(lista).Any(), "popis partnera");
+            return lista;
+        }
+
+        /// <summary>From the main menu: the partner list, then the partner's order page.</summary>
+        public NarudzbaPage OtvoriNarudzbu(string partner)
+        {
+            var lista = OtvoriPartnere();
+            Dodirni(lista, Redovi<PartnerItem>(lista).Single(p => p.PartnerNaziv == partner));
+            return CekajStranicu<NarudzbaPage>();
+        }
+
+        /// <summary>The rows a ListView shows now (its current ItemsSource).</summary>
+        public static List<T> Redovi<T>(ListView lista) => Na(() => lista.ItemsSource?.Cast<T>().ToList() ?? new List<T>());
+
+        /// <summary>The user leaves a field (what the renderer reports when focus moves away).</summary>
+        public void NapustiPolje(Entry unos) => Na(() =>
+        {
+            unos.SetValue(VisualElement.IsFocusedPropertyKey, true);
+            unos.SetValue(VisualElement.IsFocusedPropertyKey, false);
+        });
+
+        /// <summary>The order folder of the active profile (Personal/4DW/&lt;profile dir&gt;/&lt;partner&gt;).</summary>
+        public static string MapaNarudzbe(string partner) =>
+            Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "4DW", Na(() => App.CurrentProfil.GetCurrentNarudzbaDir()), partner);
+
+        public static string MapaInventure(string skladiste) =>
+            Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "4DW", Na(() => App.CurrentProfil.GetCurrentInventuraDir()), skladiste);
+    }
+}

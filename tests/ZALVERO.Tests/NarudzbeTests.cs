@@ -1,0 +1,107 @@
+using System.Linq;
+using AndroidStandIn;
+using Xamarin.Forms;
+using Xunit;
+using ZALVERO.Models.ListViewItem;
+using ZALVERO.Views.General;
+using ZALVERO.Views.Narudzba;
+
+namespace ZALVERO.Tests
+{
+    /// <summary>Jobs 15-17 and 36-37: partners, orders, order history, notices and usage records.</summary>
+    public class NarudzbeTests
+    {
+        [Fact]
+        public void PartnerListShowsTheCustomersFiltersAndSendsAllUnsent()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var lista = app.OtvoriPartnere();
+
+            var partneri = Aplikacija.Redovi<PartnerItem>(lista);
+            Assert.Equal(new[] { "Kupac Centrala - Poslovnica Split", "Kupac Centrala d.o.o.", "Trgovina Mala j.d.o.o." }, partneri.Select(p => p.PartnerNaziv));
+            Assert.All(partneri, p => Assert.Equal("", p.Warning));
+            Assert.Contains(app.Stanje.Upotrebe, u => u.Putanja == "/Osoba/SviParametriV1" && u.Upit == "?osobaid=1&upotreba=20");
+
+            app.Alat("Pošalji sve narudžbe");
+            app.CekajDijalog("Nema narudžbi za poslati");
+
+            app.Alat("Pretraga");
+            var filter = Aplikacija.Na(() => Aplikacija.Nadji<SearchBar>(app.Vrh));
+            Aplikacija.Na(() => filter.Text = "mala");
+            Assert.Equal(new[] { "Trgovina Mala j.d.o.o." }, Aplikacija.Redovi<PartnerItem>(lista).Select(p => p.PartnerNaziv));
+            Aplikacija.Na(() => filter.Text = "");
+        }
+
+        [Fact]
+        public void OrderLinesAreTypedScannedEditedCheckedMergedAndSent()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+
+            // typed, first with the item check off (unknown line), then on; quantity 0 is refused
+            app.Klik("Dodaj");
+            var unos = app.CekajStranicu<InputStavkeNarudzbeView>();
+            app.Upisi(app.Unosi()[0], "1001");
+            app.NapustiPolje(app.Unosi()[0]);
+            app.Cekaj(() => !unos.IsBusy && Aplikacija.Svi(unos).OfType<Label>().Any(l => l.Text == "Nepoznati artikl"), "potvrdu");
+            app.Upisi(app.Unosi()[1], "0");
+            app.Klik("Dodaj stavku");
+            app.Upisi(app.Unosi()[1], "2");
+            app.Klik("Dodaj stavku");
+            app.Cekaj(() => narudzba.KosaraObservable.Count == 1, "stavku");
+            Aplikacija.Na(() => Aplikacija.Nadji<Switch>(unos).IsToggled = true);
+            app.Upisi(app.Unosi()[0], "1001");
+            app.NapustiPolje(app.Unosi()[0]);
+            app.Cekaj(() => !unos.IsBusy && Aplikacija.Svi(unos).OfType<Label>().Any(l => l.Text == "Mlijeko 1L"), "naziv artikla");
+            app.Klik("Dodaj stavku");
+            app.Cekaj(() => narudzba.KosaraObservable.Count == 2, "drugu stavku");
+            Assert.Equal(new[] { ("Nepoznati artikl", 0), ("Mlijeko 1L", 1) }, narudzba.KosaraObservable.Select(k => (k.Naziv, k.RobaID)));
+            app.Natrag();
+            app.CekajStranicu<NarudzbaPage>();
+
+            // scanned
+            app.Klik("Scan");
+            var skener = app.CekajStranicu<Views.Scanner.NarudzbaScannerView>();
+            Assert.True(Aplikacija.Na(() => Aplikacija.Nadji<ZXing.Net.Mobile.Forms.ZXingScannerView>(skener).Scan("3850001000035")));
+            app.Cekaj(() => Aplikacija.Svi(skener).OfType<Label>().Any(l => l.Text == "Kruh bijeli"), "skenirani artikl");
+            app.Klik("OK");
+            app.Cekaj(() => narudzba.KosaraObservable.Count == 3, "skeniranu stavku");
+            app.Natrag();
+            app.CekajStranicu<NarudzbaPage>();
+
+            // edit the scanned line
+            app.Dodirni(Aplikacija.Na(() => Aplikacija.Nadji<ListView>(narudzba)), narudzba.KosaraObservable[2]);
+            app.CekajStranicu<InputStavkeNarudzbeView>();
+            app.Upisi(app.Unosi()[1], "3");
+            app.Klik("Ažuriraj stavku");
+            app.CekajStranicu<NarudzbaPage>();
+
+            app.Klik("Provjera");
+            app.Cekaj(() => !narudzba.IsBusy, "provjeru");
+            Assert.Equal(("Mlijeko 1L", 1, Aplikacija.Na(() => 520m.ToString("#,##0.00#", App.CurrentCulture))), Aplikacija.Na(() => (narudzba.KosaraObservable[0].Naziv, narudzba.KosaraObservable[0].RobaID, narudzba.KosaraObservable[0].Zaliha)));
+
+            app.Klik("Napomena");
+            Aplikacija.Na(() => Aplikacija.Nadji<Editor>(narudzba).Text = "Dostava ujutro");
+
+            app.Odgovori(d => d.Kind == DialogKind.ActionSheet ? "Pregled spojenih stavki" : null);
+            app.Klik("Više");
+            var spojene = app.CekajStranicu<MergeStavkeView>();
+            var redovi = Aplikacija.Na(() => ((ViewModels.Shared.StavkeViewModel)spojene.BindingContext).Stavke.ToList());
+            Assert.Equal(new[] { ("1001", 3m, 2), ("3850001000035", 3m, 1) }, redovi.Select(r => (r.Ident, r.Kolicina, r.BrojStavki)));
+            app.Klik("Izlaz");
+            app.CekajStranicu<NarudzbaPage>();
+
+            app.Odgovori(d => d.Title == "Slanje narudžbe");
+            app.Alat("Pošalji");
+            app.CekajToast("Narudžba za Kupac Centrala d.o.o. uspješno odrađena.");
+            var dok = app.Stanje.Data.Dokumenti.Last();
+            Assert.Equal(("NAR", 10, 1, "Dostava ujutro", true), (dok.Vrsta, dok.PartnerID, dok.OsobaID, dok.Napomena, dok.Ucitan));
+            Assert.Equal(new[] { (1, 2m), (1, 1m), (2, 3m) }, dok.Stavke.Select(s => (s.RobaID, s.Kolicina)));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), "Poslano", dok.Id + ".csv")));
+            Assert.Equal("Ready", Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single().StatusValue));
+            Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje narud"));
+        }
+    }
+}
