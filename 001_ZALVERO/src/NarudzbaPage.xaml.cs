@@ -294,7 +294,7 @@ namespace ZALVERO
                         // Deleting the document resets the status to Ready with an empty number
                         // and note, removes the file and leaves the page.
                         DependencyService.Get<IFileHelper>()
-                            .UpdateStatus(new Status(CurrentOsobaID, CurrentPartnerID,
+                            .UpdateStatus(new Status(CurrentPartnerID, CurrentOsobaID,
                                 "Ready", "", ""));
                         DependencyService.Get<ISaveAndLoad>()
                             .DeleteFile(partner, filename);

@@ -138,7 +138,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.InsertAsync(data).ToString();
+                return dbConnection.InsertAsync(data).Result.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -276,7 +276,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.InsertAsync(data).ToString();
+                return dbConnection.InsertAsync(data).Result.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -289,7 +289,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.UpdateAsync(data).ToString();
+                return dbConnection.UpdateAsync(data).Result.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {

@@ -20,12 +20,28 @@ namespace ZALVERO.Tests
             return lista;
         }
 
-        /// <summary>From the main menu: the partner list, then the partner's order page.</summary>
+        /// <summary>The partner list (from the main menu, unless it is open), then the partner's order page.</summary>
         public NarudzbaPage OtvoriNarudzbu(string partner)
         {
-            var lista = OtvoriPartnere();
+            var lista = Vrh is IzborPartneraPage ? Na(() => Nadji<ListView>(Vrh)) : OtvoriPartnere();
             Dodirni(lista, Redovi<PartnerItem>(lista).Single(p => p.PartnerNaziv == partner));
             return CekajStranicu<NarudzbaPage>();
+        }
+
+        /// <summary>On an open order page: "Dodaj", types the code, leaves the field, the quantity, "Dodaj stavku", back.</summary>
+        public void DodajStavku(NarudzbaPage narudzba, string sifra, string kolicina)
+        {
+            var broj = Na(() => narudzba.KosaraObservable.Count);
+            Klik("Dodaj");
+            var unos = CekajStranicu<ZALVERO.Views.Narudzba.InputStavkeNarudzbeView>();
+            Upisi(Unosi()[0], sifra);
+            NapustiPolje(Unosi()[0]);
+            Cekaj(() => !unos.IsBusy && Nadji<Button>(unos, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu stavke");
+            Upisi(Unosi()[1], kolicina);
+            Klik("Dodaj stavku");
+            Cekaj(() => narudzba.KosaraObservable.Count == broj + 1, "stavku " + sifra);
+            Natrag();
+            CekajStranicu<NarudzbaPage>();
         }
 
         /// <summary>The rows a ListView shows now (its current ItemsSource).</summary>

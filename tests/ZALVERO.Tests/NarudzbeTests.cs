@@ -31,6 +31,25 @@ namespace ZALVERO.Tests
             Aplikacija.Na(() => filter.Text = "mala");
             Assert.Equal(new[] { "Trgovina Mala j.d.o.o." }, Aplikacija.Redovi<PartnerItem>(lista).Select(p => p.PartnerNaziv));
             Aplikacija.Na(() => filter.Text = "");
+
+            // an unsent basket gets "?", the filter "?" shows it, "Pošalji sve narudžbe" sends it
+            app.Dodirni(lista, Aplikacija.Redovi<PartnerItem>(lista).Single(p => p.PartnerNaziv == "Trgovina Mala j.d.o.o."));
+            app.DodajStavku(app.CekajStranicu<NarudzbaPage>(), "1002", "4");
+            app.Natrag();
+            app.CekajStranicu<Pages.IzborPartneraPage>();
+            app.Cekaj(() => Aplikacija.Redovi<PartnerItem>(lista).Single(p => p.PartnerNaziv == "Trgovina Mala j.d.o.o.").Warning == "?", "oznaku ?");
+            Aplikacija.Na(() => filter.Text = "?");
+            Assert.Equal(new[] { "Trgovina Mala j.d.o.o." }, Aplikacija.Redovi<PartnerItem>(lista).Select(p => p.PartnerNaziv));
+
+            app.Odgovori(d => d.Title == "Slanje SVIH narudžbi");
+            app.Alat("Pošalji sve narudžbe");
+            app.CekajToast("Narudžba za Trgovina Mala j.d.o.o. uspješno odrađena.");
+            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Redovi<PartnerItem>(lista).Count == 3, "novi popis");
+            Assert.All(Aplikacija.Redovi<PartnerItem>(lista), p => Assert.Equal("", p.Warning));
+            var dok = app.Stanje.Data.Dokumenti.Last();
+            Assert.Equal(("NAR", 12, true), (dok.Vrsta, dok.PartnerID, dok.Ucitan));
+            Assert.Equal((2, 4m), (dok.Stavke.Single().RobaID, dok.Stavke.Single().Kolicina));
+            Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje SVIH narud"));
         }
 
         [Fact]
@@ -102,6 +121,76 @@ namespace ZALVERO.Tests
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), "Poslano", dok.Id + ".csv")));
             Assert.Equal("Ready", Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single().StatusValue));
             Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje narud"));
+        }
+
+        [Fact]
+        public void EmptyOrderIsRefusedDeletedLineLeavesTheFileAndDeleteDocumentResetsTheStatus()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+            var datoteka = System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), narudzba.CurrentFile + ".csv");
+
+            app.Alat("Pošalji");
+            app.CekajDijalog("Narudžba nema stavki koje je moguće poslati");
+
+            app.DodajStavku(narudzba, "1001", "2");
+            app.DodajStavku(narudzba, "1002", "5");
+            app.Dodirni(Aplikacija.Na(() => Aplikacija.Nadji<ListView>(narudzba)), narudzba.KosaraObservable[0]);
+            var izmjena = app.CekajStranicu<InputStavkeNarudzbeView>();
+            app.Odgovori(d => d.Title == "Brisanje stavke");
+            Aplikacija.Na(() => ((IMenuItemController)izmjena.ToolbarItems.Single()).Activate());
+            app.CekajStranicu<NarudzbaPage>();
+            app.Cekaj(() => narudzba.KosaraObservable.Count == 1, "brisanje stavke");
+            Assert.Equal(new[] { "1002;5.00;1;1;;-;Nepoznati artikl;0;-" }, System.IO.File.ReadAllLines(datoteka));
+
+            app.Klik("Napomena");
+            Aplikacija.Na(() => Aplikacija.Nadji<Editor>(narudzba).Text = "Hitno");
+            app.Natrag();
+            app.CekajStranicu<Pages.IzborPartneraPage>();
+            narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+            app.Odgovori(d => d.Kind == DialogKind.ActionSheet ? "Izbriši dokument" : d.Title == "Brisanje dokumenta");
+            app.Klik("Više");
+            app.CekajStranicu<Pages.IzborPartneraPage>();
+            Assert.False(System.IO.File.Exists(datoteka));
+            var status = Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single());
+            Assert.Equal(("Ready", ""), (status.StatusValue, status.Napomena));
+        }
+
+        [Fact]
+        public void OrderHistoryShowsSentOrdersCopiesOneIntoTheOpenOrderAndDeletes()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+            app.DodajStavku(narudzba, "1002", "3");
+            app.Odgovori(d => d.Title == "Slanje narudžbe");
+            app.Alat("Pošalji");
+            app.CekajToast("uspješno odrađena");
+            var broj = app.Stanje.Data.Dokumenti.Last().Id.ToString();
+
+            narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+            Assert.Empty(narudzba.KosaraObservable);
+            app.Alat("History");
+            app.CekajStranicu("Povijest narudžbi");
+            var povijest = Aplikacija.Na(() => Aplikacija.Nadji<ListView>(app.Vrh));
+            var stavka = Aplikacija.Redovi<HistoryItem>(povijest).Single();
+            Assert.Equal((broj, 1), (stavka.FileName, stavka.Count));
+            app.Dodirni(povijest, stavka);
+            app.CekajStranicu("Detalji narudžbe");
+            app.Odgovori(d => d.Title == "Napomena");
+            app.Klik("Kopiraj");
+            app.CekajToast("Stavke kopirane");
+            app.CekajStranicu<NarudzbaPage>();
+            Assert.Equal(("1002", "1"), (narudzba.KosaraObservable.Single().SifraKosare, narudzba.KosaraObservable.Single().Index));
+            Assert.StartsWith("1002;3", System.IO.File.ReadAllText(System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), narudzba.CurrentFile + ".csv")));
+
+            app.Alat("History");
+            app.CekajStranicu("Povijest narudžbi");
+            povijest = Aplikacija.Na(() => Aplikacija.Nadji<ListView>(app.Vrh));
+            Aplikacija.Na(() => Pages.History.HistoryPage.DeleteItemFromList(Aplikacija.Redovi<HistoryItem>(povijest).Single()));
+            Assert.Empty(Aplikacija.Redovi<HistoryItem>(povijest));
+            Assert.False(System.IO.File.Exists(stavka.FilePath));
         }
     }
 }

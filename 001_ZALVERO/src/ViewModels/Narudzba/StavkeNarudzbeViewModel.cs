@@ -77,7 +77,7 @@ namespace ZALVERO.ViewModels.Narudzba
 
                 stavka.Kolicina = "0";
 
-                DependencyService.Get<ISaveAndLoad>().FindAndReplaceInvV1(Partner, _narudzbaPage.CurrentFile, stavkaIndex, stavka);
+                DependencyService.Get<ISaveAndLoad>().FindAndReplaceV1(Partner, _narudzbaPage.CurrentFile, stavkaIndex, stavka);
 
                 _narudzbaPage.KosaraObservable.RemoveAt(stavkaIndex);
 
