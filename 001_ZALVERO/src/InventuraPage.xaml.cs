@@ -621,16 +621,16 @@ namespace ZALVERO
 
                     #endregion
 
-                    // The initial IsScanning follows the stored ScanOnDemand flag, as it does
-                    // after settings are saved and after a result is accepted or cancelled.
+                    // Scanning runs unless manual scanning (ScanOnDemand) is on, here as after
+                    // settings are saved and after a result is accepted or cancelled.
                     scanPage = new ZXingScannerPage(ScanUtil.GetScanOptions(ScanType.Full), rootOverlay)
                     {
                         Title = "Scan",
-                        IsScanning = ScanOnDemand
+                        IsScanning = !ScanOnDemand
                     };
                     scanPage.ToolbarItems.Add(new ToolbarItem("Postavke", "postavke", () =>
                     {
-                        // In the closing branch below, this is overwritten with ScanOnDemand. In
+                        // In the closing branch below, this is overwritten with !ScanOnDemand. In
                         // the opening branch it stays on.
                         scanPage.IsScanning = true;
 
@@ -650,7 +650,7 @@ namespace ZALVERO
                             KeyValueHelper.InsertOrUpdate(TypeOfKey.DefaultKolicina, defKolicina.Text);
                             targetScanBtn.IsVisible = ScanOnDemand;
                             aiLayout.IsVisible = !ScanOnDemand;
-                            scanPage.IsScanning = ScanOnDemand;
+                            scanPage.IsScanning = !ScanOnDemand;
                             targetScanBtn.IsEnabled = true;
                             return;
                         }
@@ -995,7 +995,7 @@ namespace ZALVERO
             KeyValueHelper.InsertOrUpdate(TypeOfKey.DefaultKolicina, defKolicina.Text);
             targetScanBtn.IsVisible = ScanOnDemand;
             aiLayout.IsVisible = !ScanOnDemand;
-            scanPage.IsScanning = ScanOnDemand;
+            scanPage.IsScanning = !ScanOnDemand;
             targetScanBtn.IsEnabled = true;
         }
 
@@ -1040,7 +1040,7 @@ namespace ZALVERO
                                             zalihaRoba, nazivRoba, robaid, robaJM);
 
                 DependencyService.Get<ISaveAndLoad>().AppendTextInv(CurrentSkladiste, CurrentFile, addItem + "\r\n");
-                scanPage.IsScanning = ScanOnDemand;
+                scanPage.IsScanning = !ScanOnDemand;
                 targetScanBtn.IsEnabled = true;
             }
             else
@@ -1070,7 +1070,7 @@ namespace ZALVERO
         {
             scanPage.Title = "Scan";
             aiLayout.IsVisible = !ScanOnDemand;
-            scanPage.IsScanning = ScanOnDemand;
+            scanPage.IsScanning = !ScanOnDemand;
             targetScanBtn.IsEnabled = true;
 
             rootOverlay.Children.Remove(artiklOverlay);

@@ -645,10 +645,9 @@ namespace ZALVERO.Droid
         }
 
         /// <summary>
-        /// Stock-count variant: the record keeps seven fields, but the stock field is always
-        /// written empty.
+        /// Stock-count variant: the same seven-field record; the stock field is empty unless given.
         /// </summary>
-        public void FindAndReplaceInv(string dirName, string filename, int index, string barkod, string kolicina, string nacin, string napomena, string naziv)
+        public void FindAndReplaceInv(string dirName, string filename, int index, string barkod, string kolicina, string nacin, string napomena, string naziv, string zaliha = "")
         {
             var root = Path.Combine(NEW_PATH, CurrentProfil.GetCurrentInventuraDir());
             if (!Directory.Exists(root))
@@ -684,7 +683,7 @@ namespace ZALVERO.Droid
                                     + nacin + ";"
                                     + (index + 1) + ";"
                                     + napomena + ";"
-                                    + ";"
+                                    + zaliha + ";"
                                     + naziv;
                     File.WriteAllLines(path, lines);
                 }
@@ -692,7 +691,7 @@ namespace ZALVERO.Droid
             catch (Exception e) { DependencyService.Get<Interfaces.IMessage>().ShortAlert("Greška: " + e); }
         }
 
-        public void FindAndReplaceInvV1(string dirName, string filename, int index, Models.Kosara k) => FindAndReplaceInv(dirName, filename, index, k.SifraKosare, k.Kolicina, k.Izvor, k.Napomena, k.Naziv);
+        public void FindAndReplaceInvV1(string dirName, string filename, int index, Models.Kosara k) => FindAndReplaceInv(dirName, filename, index, k.SifraKosare, k.Kolicina, k.Izvor, k.Napomena, k.Naziv, k.Zaliha);
 
         /// <summary>
         /// Returns the name of whichever file GetFiles lists first, without ".csv". At least one

@@ -22,10 +22,23 @@ namespace ZXing.Net.Mobile.Forms
 
         public void ToggleTorch() => IsTorchOn = !IsTorchOn;
 
-        /// <summary>The camera reads a code: reported while the page analyses.</summary>
+        /// <summary>As the package's page: the camera starts when the page is shown and stops when it goes.</summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            IsScanning = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            IsScanning = false;
+            base.OnDisappearing();
+        }
+
+        /// <summary>The camera reads a code: reported while the page scans and analyses.</summary>
         public bool Scan(string text, BarcodeFormat format = BarcodeFormat.QR_CODE)
         {
-            if (!IsAnalyzing || OnScanResult == null)
+            if (!IsScanning || !IsAnalyzing || OnScanResult == null)
                 return false;
             OnScanResult(new Result(text, null, null, format));
             return true;

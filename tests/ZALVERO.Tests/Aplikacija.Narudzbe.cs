@@ -44,6 +44,27 @@ namespace ZALVERO.Tests
             CekajStranicu<NarudzbaPage>();
         }
 
+        /// <summary>From the main menu: "Inventura", then waits until the warehouse list is filled.</summary>
+        public ListView OtvoriSkladista()
+        {
+            Klik("Inventura");
+            CekajStranicu<IzborSkladistaPage>();
+            var lista = Na(() => Nadji<ListView>(Vrh));
+            Cekaj(() => !Vrh.IsBusy && Redovi<object>(lista).Any(), "popis skladišta");
+            return lista;
+        }
+
+        /// <summary>The warehouse list (from the main menu, unless it is open), then the warehouse's stock count.</summary>
+        public InventuraPage OtvoriInventuru(string skladiste)
+        {
+            var lista = Vrh is IzborSkladistaPage ? Na(() => Nadji<ListView>(Vrh)) : OtvoriSkladista();
+            Dodirni(lista, Redovi<object>(lista).Single(s => Polje(s, "Skladiste") == skladiste));
+            return CekajStranicu<InventuraPage>();
+        }
+
+        /// <summary>A text property of a row whose type the app keeps internal (SkladisteItem).</summary>
+        public static string Polje(object redak, string ime) => (string)redak.GetType().GetProperty(ime).GetValue(redak);
+
         /// <summary>The rows a ListView shows now (its current ItemsSource).</summary>
         public static List<T> Redovi<T>(ListView lista) => Na(() => lista.ItemsSource?.Cast<T>().ToList() ?? new List<T>());
 
