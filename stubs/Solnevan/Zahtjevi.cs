@@ -21,7 +21,7 @@ internal class Zahtjevi
     public string Obradi(string frame)
     {
         frame = frame.Trim();
-        if (!frame.StartsWith("add ", StringComparison.OrdinalIgnoreCase)) return null;
+        if (!frame.StartsWith("add ", StringComparison.OrdinalIgnoreCase) || !s.KomunikatorRadi) return null;
         JsonNode zaglavlje = null;
         object odgovor;
         try

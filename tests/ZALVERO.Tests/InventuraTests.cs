@@ -104,5 +104,43 @@ namespace ZALVERO.Tests
             Assert.True(File.Exists(Path.Combine(Aplikacija.MapaInventure("0000101"), "Poslano", dok.Id + ".csv")));
             Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=55" && u.Sadrzaj.Contains("Slanje inventure"));
         }
+
+        [Fact]
+        public void StockCountHistoryShowsSentCountsAndCopiesOneIntoTheOpenCount()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var inventura = app.OtvoriInventuru("0000102");
+            app.Klik("Dodaj");
+            app.CekajStranicu<InputStavkeInventuraView>();
+            app.Upisi(app.Unosi()[0], "1002");
+            app.NapustiPolje(app.Unosi()[0]);
+            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
+            app.Upisi(app.Unosi()[1], "12");
+            app.Klik("Dodaj stavku");
+            app.Cekaj(() => inventura.KosaraObservable.Count == 1, "stavku");
+            app.Natrag();
+            app.CekajStranicu<InventuraPage>();
+            app.Odgovori(d => d.Title == "Slanje Inventure");
+            app.Alat("Pošalji");
+            app.CekajToast("uspješno poslana");
+            var broj = app.Stanje.Data.Dokumenti.Last().Id.ToString();
+
+            inventura = app.OtvoriInventuru("0000102");
+            Assert.Empty(inventura.KosaraObservable);
+            app.Alat("History");
+            app.CekajStranicu("Povijest inventura");
+            var povijest = Aplikacija.Na(() => Aplikacija.Nadji<ListView>(app.Vrh));
+            var stavka = Aplikacija.Redovi<Models.ListViewItem.HistoryItem>(povijest).Single();
+            Assert.Equal((broj, 1), (stavka.FileName, stavka.Count));
+            app.Dodirni(povijest, stavka);
+            app.CekajStranicu("Detalji inventure");
+            app.Odgovori(d => d.Title == "Napomena");
+            app.Klik("Kopiraj");
+            app.CekajToast("Stavke kopirane");
+            app.CekajStranicu<InventuraPage>();
+            Assert.Equal(("1002", Aplikacija.Na(() => 12m.ToString("0.00#", App.CurrentCulture))), (inventura.KosaraObservable.Single().SifraKosare, inventura.KosaraObservable.Single().Kolicina));
+            Assert.StartsWith("1002;12", File.ReadAllText(Path.Combine(Aplikacija.MapaInventure("0000102"), inventura.CurrentFile + ".csv")));
+        }
     }
 }

@@ -57,6 +57,15 @@ namespace ZALVERO.Tests
         {
             using var app = Aplikacija.Pokreni();
             app.DodajProfil(Aplikacija.Ana);
+            app.OtvoriPartnere();
+
+            // the warehouses whose stock the item lookup shows
+            app.Alat("Skladišta za prikaz zalihe");
+            var izbor = app.CekajStranicu<SelectSkladistaView>();
+            var pregled = Aplikacija.Na(() => Aplikacija.Nadji<CollectionView>(izbor));
+            Aplikacija.Na(() => { foreach (var s in (System.Collections.IEnumerable)pregled.ItemsSource) pregled.SelectedItems.Add(s); });
+            app.Klik("Izbor (2)");
+            app.CekajToast("Skladišta za prikaz zalihe ažurirana");
             var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
 
             // typed, first with the item check off (unknown line), then on; quantity 0 is refused
@@ -74,6 +83,7 @@ namespace ZALVERO.Tests
             app.Upisi(app.Unosi()[0], "1001");
             app.NapustiPolje(app.Unosi()[0]);
             app.Cekaj(() => !unos.IsBusy && Aplikacija.Svi(unos).OfType<Label>().Any(l => l.Text == "Mlijeko 1L"), "naziv artikla");
+            Assert.Equal(new[] { "Veleprodaja Zagreb", "Maloprodaja Split" }, Aplikacija.Na(() => Aplikacija.Svi(unos).OfType<Label>().Select(l => l.Text).Where(t => t.Contains("prodaja")).ToList()));
             app.Klik("Dodaj stavku");
             app.Cekaj(() => narudzba.KosaraObservable.Count == 2, "drugu stavku");
             Assert.Equal(new[] { ("Nepoznati artikl", 0), ("Mlijeko 1L", 1) }, narudzba.KosaraObservable.Select(k => (k.Naziv, k.RobaID)));
@@ -142,7 +152,7 @@ namespace ZALVERO.Tests
             Aplikacija.Na(() => ((IMenuItemController)izmjena.ToolbarItems.Single()).Activate());
             app.CekajStranicu<NarudzbaPage>();
             app.Cekaj(() => narudzba.KosaraObservable.Count == 1, "brisanje stavke");
-            Assert.Equal(new[] { "1002;5.00;1;1;;-;Nepoznati artikl;0;-" }, System.IO.File.ReadAllLines(datoteka));
+            Assert.Equal(new[] { $"1002;{Aplikacija.Na(() => 5m.ToString("0.00#", App.CurrentCulture))};1;1;;-;Nepoznati artikl;0;-" }, System.IO.File.ReadAllLines(datoteka));
 
             app.Klik("Napomena");
             Aplikacija.Na(() => Aplikacija.Nadji<Editor>(narudzba).Text = "Hitno");
@@ -191,6 +201,35 @@ namespace ZALVERO.Tests
             Aplikacija.Na(() => Pages.History.HistoryPage.DeleteItemFromList(Aplikacija.Redovi<HistoryItem>(povijest).Single()));
             Assert.Empty(Aplikacija.Redovi<HistoryItem>(povijest));
             Assert.False(System.IO.File.Exists(stavka.FilePath));
+        }
+
+        [Fact]
+        public void OrderSentWhileTheCommunicatorIsDownIsMarkedNotLoadedAndTheNoticeIsSent()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
+            var lista = Aplikacija.Na(() => Aplikacija.Nadji<ListView>(narudzba.Navigation.NavigationStack[1]));
+            app.DodajStavku(narudzba, "1001", "2");
+            app.Stanje.KomunikatorRadi = false;
+            app.Odgovori(d => d.Title == "Slanje narudžbe");
+            app.Alat("Pošalji");
+            app.CekajDijalog("Narudžba nije učitana u 4D Wand");
+            app.CekajStranicu<Pages.IzborPartneraPage>();
+
+            var dok = app.Stanje.Data.Dokumenti.Last();
+            Assert.Equal(("NAR", 10, false), (dok.Vrsta, dok.PartnerID, dok.Ucitan));
+            var obavijest = app.Stanje.Outbox.Single(o => o.Vrsta == "Obavijest");
+            Assert.Contains("Broj dokumenta: " + dok.Id, System.IO.File.ReadAllText(obavijest.Datoteka));
+            var status = Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single());
+            Assert.Equal(("NoLoad", dok.Id.ToString()), (status.StatusValue, status.BrojNarudzbe));
+            app.Cekaj(() => Aplikacija.Redovi<PartnerItem>(lista).Single(p => p.PartnerNaziv == "Kupac Centrala d.o.o.").Warning == "!", "oznaku !");
+
+            // the communicator is back: reloading the list loads the order and clears the marker
+            app.Stanje.KomunikatorRadi = true;
+            app.Alat("Refresh");
+            app.Cekaj(() => dok.Ucitan && !app.Vrh.IsBusy && Aplikacija.Redovi<PartnerItem>(lista).Count == 3
+                && Aplikacija.Redovi<PartnerItem>(lista).All(p => p.Warning == ""), "učitanu narudžbu");
         }
     }
 }
