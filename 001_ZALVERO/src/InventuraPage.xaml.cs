@@ -523,8 +523,8 @@ namespace ZALVERO
                     };
 
                     nazivLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
-                    // robaid is reset for each scanner session and is written with each added
-                    // line.
+                    // robaid is reset for each scanner session and each scan, set from a found
+                    // article and written with each added line.
                     robaid = 0;
                     jmLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
                     zalihaLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
@@ -698,6 +698,7 @@ namespace ZALVERO
                                 nazivLabel.Text = "Nepoznati artikl";
                                 jmLabel.Text = "-";
                                 zalihaLabel.Text = "-";
+                                robaid = 0;
 
                                 // With the check off, or while another lookup is running, the form
                                 // shows "Nepoznati artikl" and the quantity field keeps whatever
@@ -734,6 +735,7 @@ namespace ZALVERO
                                         else
                                         {
                                             nazivLabel.Text = roba.Naziv;
+                                            robaid = roba.RobaID;
                                             jmLabel.Text = roba.JM;
                                             // Culture-formatted with a group separator and 2 to 3
                                             // decimals. For example, 1234.5 gives "1,234.50" and

@@ -86,6 +86,7 @@ namespace ZALVERO.Tests
             }
             app.Natrag();
             app.CekajStranicu<InventuraPage>();
+            Assert.Equal(new[] { 1, 0, 3, 4 }, inventura.KosaraObservable.Select(k => k.RobaID));
 
             app.Klik("Provjera");
             app.Cekaj(() => !inventura.IsBusy, "provjeru");
@@ -141,6 +142,39 @@ namespace ZALVERO.Tests
             app.CekajStranicu<InventuraPage>();
             Assert.Equal(("1002", Aplikacija.Na(() => 12m.ToString("0.00#", App.CurrentCulture))), (inventura.KosaraObservable.Single().SifraKosare, inventura.KosaraObservable.Single().Kolicina));
             Assert.StartsWith("1002;12", File.ReadAllText(Path.Combine(Aplikacija.MapaInventure("0000102"), inventura.CurrentFile + ".csv")));
+        }
+    
+        [Fact]
+        public void CountSentWhileTheCommunicatorIsDownIsMarkedNotLoadedUntilTheListReloads()
+        {
+            using var app = Aplikacija.Pokreni();
+            app.DodajProfil(Aplikacija.Ana);
+            var lista = app.OtvoriSkladista();
+            var inventura = app.OtvoriInventuru("0000101");
+            app.Klik("Dodaj");
+            app.CekajStranicu<InputStavkeInventuraView>();
+            app.Upisi(app.Unosi()[0], "1001");
+            app.NapustiPolje(app.Unosi()[0]);
+            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
+            app.Klik("Dodaj stavku");
+            app.Cekaj(() => inventura.KosaraObservable.Count == 1, "stavku");
+            app.Natrag();
+            app.CekajStranicu<InventuraPage>();
+
+            app.Stanje.KomunikatorRadi = false;
+            app.Odgovori(d => d.Title == "Slanje Inventure");
+            app.Alat("Pošalji");
+            app.CekajDijalog("Inventura nije učitana u 4D Wand");
+            app.CekajStranicu<Pages.IzborSkladistaPage>();
+            var dok = app.Stanje.Data.Dokumenti.Last();
+            Assert.Equal(("INV", false), (dok.Vrsta, dok.Ucitan));
+            Assert.Contains("Broj dokumenta: " + dok.Id, File.ReadAllText(app.Stanje.Outbox.Single(o => o.Vrsta == "Obavijest").Datoteka));
+            app.Cekaj(() => Aplikacija.Polje(Aplikacija.Redovi<object>(lista).Single(s => Aplikacija.Polje(s, "Skladiste") == "0000101"), "Warning") == "!", "oznaku !");
+
+            app.Stanje.KomunikatorRadi = true;
+            app.Alat("Refresh");
+            app.Cekaj(() => dok.Ucitan && !app.Vrh.IsBusy && Aplikacija.Redovi<object>(lista).Count == 2
+                && Aplikacija.Redovi<object>(lista).All(s => Aplikacija.Polje(s, "Warning") == ""), "učitanu inventuru");
         }
     }
 }

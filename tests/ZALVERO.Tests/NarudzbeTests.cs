@@ -50,6 +50,14 @@ namespace ZALVERO.Tests
             Assert.Equal(("NAR", 12, true), (dok.Vrsta, dok.PartnerID, dok.Ucitan));
             Assert.Equal((2, 4m), (dok.Stavke.Single().RobaID, dok.Stavke.Single().Kolicina));
             Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje SVIH narud"));
+
+            // a web user the back-end does not know
+            app.Natrag();
+            app.CekajStranicu("Izbornik");
+            app.DodajProfil(Aplikacija.Ana with { WebSifra = "krivo" }, "Krivo");
+            app.Klik("Narudžba");
+            app.CekajDijalog("Osoba nije pronađena.");
+            app.CekajStranicu("Izbornik");
         }
 
         [Fact]
