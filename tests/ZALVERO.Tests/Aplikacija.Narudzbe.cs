@@ -62,6 +62,13 @@ namespace ZALVERO.Tests
             return CekajStranicu<InventuraPage>();
         }
 
+        /// <summary>Waits until the back-end has recorded a usage post (sent in the background) with this query and content.</summary>
+        public void CekajUpotrebu(string upit, string sadrzaj) => Cekaj(() =>
+        {
+            lock (Stanje.Lock)
+                return Stanje.Upotrebe.Any(u => u.Putanja == "/Osoba/SviParametriV1" && u.Upit == upit && u.Sadrzaj.Contains(sadrzaj));
+        }, "zapis upotrebe " + upit);
+
         /// <summary>A text property of a row whose type the app keeps internal (SkladisteItem).</summary>
         public static string Polje(object redak, string ime) => (string)redak.GetType().GetProperty(ime).GetValue(redak);
 

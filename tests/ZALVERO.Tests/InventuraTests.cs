@@ -19,7 +19,7 @@ namespace ZALVERO.Tests
             var lista = app.OtvoriSkladista();
             Assert.Equal(new[] { ("0000101", "Veleprodaja Zagreb", ""), ("0000102", "Maloprodaja Split", "") },
                 Aplikacija.Redovi<object>(lista).Select(s => (Aplikacija.Polje(s, "Skladiste"), Aplikacija.Polje(s, "Naziv"), Aplikacija.Polje(s, "Warning"))));
-            Assert.Contains(app.Stanje.Upotrebe, u => u.Putanja == "/Osoba/SviParametriV1" && u.Upit == "?osobaid=1&upotreba=21");
+            app.CekajUpotrebu("?osobaid=1&upotreba=21", "\"Ime\":\"Ana\"");
 
             var inventura = app.OtvoriInventuru("0000102");
             app.Klik("Dodaj");
@@ -103,7 +103,7 @@ namespace ZALVERO.Tests
             Assert.Equal(("INV", "0000101", 1, "Polica A", true), (dok.Vrsta, dok.Skladiste, dok.OsobaID, dok.Napomena, dok.Ucitan));
             Assert.Equal(new[] { (1, 7m), (2, 1m), (3, 1m), (4, 1m) }, dok.Stavke.Select(s => (s.RobaID, s.Kolicina)));
             Assert.True(File.Exists(Path.Combine(Aplikacija.MapaInventure("0000101"), "Poslano", dok.Id + ".csv")));
-            Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=55" && u.Sadrzaj.Contains("Slanje inventure"));
+            app.CekajUpotrebu("?osobaid=1&upotreba=55", "Slanje inventure");
         }
 
         [Fact]

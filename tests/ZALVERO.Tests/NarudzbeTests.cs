@@ -21,7 +21,7 @@ namespace ZALVERO.Tests
             var partneri = Aplikacija.Redovi<PartnerItem>(lista);
             Assert.Equal(new[] { "Kupac Centrala - Poslovnica Split", "Kupac Centrala d.o.o.", "Trgovina Mala j.d.o.o." }, partneri.Select(p => p.PartnerNaziv));
             Assert.All(partneri, p => Assert.Equal("", p.Warning));
-            Assert.Contains(app.Stanje.Upotrebe, u => u.Putanja == "/Osoba/SviParametriV1" && u.Upit == "?osobaid=1&upotreba=20");
+            app.CekajUpotrebu("?osobaid=1&upotreba=20", "\"Ime\":\"Ana\"");
 
             app.Alat("Pošalji sve narudžbe");
             app.CekajDijalog("Nema narudžbi za poslati");
@@ -49,7 +49,7 @@ namespace ZALVERO.Tests
             var dok = app.Stanje.Data.Dokumenti.Last();
             Assert.Equal(("NAR", 12, true), (dok.Vrsta, dok.PartnerID, dok.Ucitan));
             Assert.Equal((2, 4m), (dok.Stavke.Single().RobaID, dok.Stavke.Single().Kolicina));
-            Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje SVIH narud"));
+            app.CekajUpotrebu("?osobaid=1&upotreba=54", "Slanje SVIH narud");
 
             // a web user the back-end does not know
             app.Natrag();
@@ -138,7 +138,7 @@ namespace ZALVERO.Tests
             Assert.Equal(new[] { (1, 2m), (1, 1m), (2, 3m) }, dok.Stavke.Select(s => (s.RobaID, s.Kolicina)));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), "Poslano", dok.Id + ".csv")));
             Assert.Equal("Ready", Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single().StatusValue));
-            Assert.Contains(app.Stanje.Upotrebe, u => u.Upit == "?osobaid=1&upotreba=54" && u.Sadrzaj.Contains("Slanje narud"));
+            app.CekajUpotrebu("?osobaid=1&upotreba=54", "Slanje narud");
         }
 
         [Fact]

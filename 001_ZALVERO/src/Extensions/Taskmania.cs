@@ -111,18 +111,23 @@ namespace ZALVERO.Extensions
 
         /// <summary>
         /// Prijava korištenja (20 narudžbe, 21 inventura) uz parametre osobe; greške se ne
-        /// prijavljuju korisniku.
+        /// prijavljuju korisniku. Šalje se u pozadini i vraća odmah, pa pozivatelji (koji čekaju s
+        /// ConfigureAwait(false)) nastavljaju na svojoj (glavnoj) niti.
         /// </summary>
-        public async Task PrijavaStat(string url, HashMessage message, int osobaId, int upotreba)
+        public Task PrijavaStat(string url, HashMessage message, int osobaId, int upotreba)
         {
-            try
+            Task.Run(async () =>
             {
-                using (var httpClient = new HttpClient())
-                    await httpClient.PostAsJsonAsync($"{url}?osobaid={osobaId}&upotreba={upotreba}", message).ConfigureAwait(false);
-            }
-            catch
-            {
-            }
+                try
+                {
+                    using (var httpClient = new HttpClient())
+                        await httpClient.PostAsJsonAsync($"{url}?osobaid={osobaId}&upotreba={upotreba}", message);
+                }
+                catch
+                {
+                }
+            });
+            return Task.CompletedTask;
         }
 
         public Task PrijavaUpotrebe(UpotrebaType upotreba, string opis, int userId)
