@@ -219,6 +219,9 @@ namespace ZALVERO.Tests
             var narudzba = app.OtvoriNarudzbu("Kupac Centrala d.o.o.");
             var lista = Aplikacija.Na(() => Aplikacija.Nadji<ListView>(narudzba.Navigation.NavigationStack[1]));
             app.DodajStavku(narudzba, "1001", "2");
+            // the partner list's echo (sent after the list loads) has come back before the communicator goes down
+            app.Cekaj(() => Aplikacija.Na(() => App.Solnevan.IsOpen), "socket");
+            System.Threading.Thread.Sleep(1000);
             app.Stanje.KomunikatorRadi = false;
             app.Odgovori(d => d.Title == "Slanje narudžbe");
             app.Alat("Pošalji");
