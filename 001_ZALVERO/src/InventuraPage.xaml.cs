@@ -523,8 +523,8 @@ namespace ZALVERO
                     };
 
                     nazivLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
-                    // robaid is reset for each scanner session and is written with each added
-                    // line.
+                    // robaid is reset for each scanner session and each scan, set from a found
+                    // article and written with each added line.
                     robaid = 0;
                     jmLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
                     zalihaLabel = new Label { Text = "-", FontSize = 14, TextColor = Color.FromHex("555") };
@@ -621,16 +621,16 @@ namespace ZALVERO
 
                     #endregion
 
-                    // The initial IsScanning follows the stored ScanOnDemand flag, as it does
-                    // after settings are saved and after a result is accepted or cancelled.
+                    // Scanning runs unless manual scanning (ScanOnDemand) is on, here as after
+                    // settings are saved and after a result is accepted or cancelled.
                     scanPage = new ZXingScannerPage(ScanUtil.GetScanOptions(ScanType.Full), rootOverlay)
                     {
                         Title = "Scan",
-                        IsScanning = ScanOnDemand
+                        IsScanning = !ScanOnDemand
                     };
                     scanPage.ToolbarItems.Add(new ToolbarItem("Postavke", "postavke", () =>
                     {
-                        // In the closing branch below, this is overwritten with ScanOnDemand. In
+                        // In the closing branch below, this is overwritten with !ScanOnDemand. In
                         // the opening branch it stays on.
                         scanPage.IsScanning = true;
 
@@ -650,7 +650,7 @@ namespace ZALVERO
                             KeyValueHelper.InsertOrUpdate(TypeOfKey.DefaultKolicina, defKolicina.Text);
                             targetScanBtn.IsVisible = ScanOnDemand;
                             aiLayout.IsVisible = !ScanOnDemand;
-                            scanPage.IsScanning = ScanOnDemand;
+                            scanPage.IsScanning = !ScanOnDemand;
                             targetScanBtn.IsEnabled = true;
                             return;
                         }
@@ -698,6 +698,7 @@ namespace ZALVERO
                                 nazivLabel.Text = "Nepoznati artikl";
                                 jmLabel.Text = "-";
                                 zalihaLabel.Text = "-";
+                                robaid = 0;
 
                                 // With the check off, or while another lookup is running, the form
                                 // shows "Nepoznati artikl" and the quantity field keeps whatever
@@ -734,6 +735,7 @@ namespace ZALVERO
                                         else
                                         {
                                             nazivLabel.Text = roba.Naziv;
+                                            robaid = roba.RobaID;
                                             jmLabel.Text = roba.JM;
                                             // Culture-formatted with a group separator and 2 to 3
                                             // decimals. For example, 1234.5 gives "1,234.50" and
@@ -995,7 +997,7 @@ namespace ZALVERO
             KeyValueHelper.InsertOrUpdate(TypeOfKey.DefaultKolicina, defKolicina.Text);
             targetScanBtn.IsVisible = ScanOnDemand;
             aiLayout.IsVisible = !ScanOnDemand;
-            scanPage.IsScanning = ScanOnDemand;
+            scanPage.IsScanning = !ScanOnDemand;
             targetScanBtn.IsEnabled = true;
         }
 
@@ -1040,7 +1042,7 @@ namespace ZALVERO
                                             zalihaRoba, nazivRoba, robaid, robaJM);
 
                 DependencyService.Get<ISaveAndLoad>().AppendTextInv(CurrentSkladiste, CurrentFile, addItem + "\r\n");
-                scanPage.IsScanning = ScanOnDemand;
+                scanPage.IsScanning = !ScanOnDemand;
                 targetScanBtn.IsEnabled = true;
             }
             else
@@ -1070,7 +1072,7 @@ namespace ZALVERO
         {
             scanPage.Title = "Scan";
             aiLayout.IsVisible = !ScanOnDemand;
-            scanPage.IsScanning = ScanOnDemand;
+            scanPage.IsScanning = !ScanOnDemand;
             targetScanBtn.IsEnabled = true;
 
             rootOverlay.Children.Remove(artiklOverlay);
