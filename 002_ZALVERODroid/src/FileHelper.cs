@@ -65,20 +65,20 @@ namespace ZALVERO.Droid
         private void CreateTables()
         {
             var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-            dbConnection.CreateTableAsync<Profil>();
-            dbConnection.CreateTableAsync<Status>();
-            dbConnection.CreateTableAsync<StatusInventura>();
-            dbConnection.CreateTableAsync<KeyValue>();
-            dbConnection.CreateTableAsync<Dokument>();
-            dbConnection.CreateTableAsync<Stavke>();
-            dbConnection.CreateTableAsync<NalogZaSlaganje>();
-            dbConnection.CreateTableAsync<StavkaNalogaZaSlaganje>();
-            dbConnection.CreateTableAsync<SerijskiLotStavke>();
-            dbConnection.CreateTableAsync<PripremaPrimke>();
-            dbConnection.CreateTableAsync<StavkaPripremePrimke>();
-            dbConnection.CreateTableAsync<DodatnaSifra>();
-            dbConnection.CreateTableAsync<Povrat>();
-            dbConnection.CreateTableAsync<StavkaPovrata>();
+            dbConnection.CreateTableAsync<Profil>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<Status>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<StatusInventura>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<KeyValue>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<Dokument>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<Stavke>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<NalogZaSlaganje>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<StavkaNalogaZaSlaganje>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<SerijskiLotStavke>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<PripremaPrimke>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<StavkaPripremePrimke>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<DodatnaSifra>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<Povrat>().GetAwaiter().GetResult();
+            dbConnection.CreateTableAsync<StavkaPovrata>().GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace ZALVERO.Droid
                 source.BrojNarudzbe = status.BrojNarudzbe;
                 source.StatusValue = status.StatusValue;
                 source.Napomena = status.Napomena;
-                return dbConnection.UpdateAsync(source).ToString();
+                return dbConnection.UpdateAsync(source).Result.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -231,10 +231,10 @@ namespace ZALVERO.Droid
                 if (s.Result.Any())
                 {
                     source.Id = s.Result[0].Id;
-                    dbConnection.UpdateAsync(source);
+                    dbConnection.UpdateAsync(source).Wait();
                 }
                 else
-                    dbConnection.InsertAsync(source);
+                    dbConnection.InsertAsync(source).Wait();
                 // The fixed text is returned on both the update path and the insert path, so it
                 // does not say which of the two happened.
                 return "Updated || Inserted";

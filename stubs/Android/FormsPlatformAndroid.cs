@@ -101,7 +101,8 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => global::AndroidStandIn.MainThread.Post(() =>
+            var post = global::AndroidStandIn.MainThread.CurrentPoster;
+            timer = new Timer(_ => post(() =>
             {
                 bool again = false;
                 try

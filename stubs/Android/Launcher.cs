@@ -1,6 +1,7 @@
 // Stands in for Android's launcher and activity manager: starting the app creates the activity
 // marked [Activity(MainLauncher = true)] and calls its OnCreate on the main thread, as Android does
-// when the user taps the app's icon. Finish on the activity ends up in Finished. Like an install,
+// when the user taps the app's icon, in a fresh process (the previous one's main thread and its
+// pending work are gone). Finish on the activity ends up in Finished. Like an install,
 // it gives the app its private files folder (Environment.SpecialFolder.Personal, here
 // $HOME/Documents), which always exists on Android and which the app's own code writes into.
 using System;
@@ -30,6 +31,7 @@ namespace AndroidStandIn
 
         private static Activity Start(Type type)
         {
+            MainThread.Restart();
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             return MainThread.Run(() =>
             {

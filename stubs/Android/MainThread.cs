@@ -12,20 +12,26 @@ namespace AndroidStandIn
 {
     public static class MainThread
     {
-        private static readonly BlockingCollection<Action> s_queue = new BlockingCollection<Action>();
         private static readonly List<Exception> s_errors = new List<Exception>();
-        private static readonly Thread s_thread;
+        private static Looper s_looper = new Looper();
 
-        static MainThread()
+        /// <summary>The app's process is gone (Android starts each launch in a fresh one): the old main
+        /// thread stops and the work still queued for it, its timers included, is dropped.</summary>
+        public static void Restart()
         {
-            s_thread = new Thread(Loop) { IsBackground = true, Name = "main" };
-            s_thread.Start();
+            var old = s_looper;
+            s_looper = new Looper();
+            old.Queue.CompleteAdding();
         }
+
+        /// <summary>Posts to the main thread of the process now running; what was posted for an
+        /// earlier one is dropped.</summary>
+        internal static Action<Action> CurrentPoster => s_looper.Add;
 
         /// <summary>How long Run waits for the main thread before it gives up (Android's ANR).</summary>
         public static TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
 
-        public static bool IsMainThread => Thread.CurrentThread == s_thread;
+        public static bool IsMainThread => Thread.CurrentThread == s_looper.Thread;
 
         /// <summary>Exceptions that escaped work on the main thread (on a phone: a crash).</summary>
         public static IReadOnlyList<Exception> Errors
@@ -40,7 +46,7 @@ namespace AndroidStandIn
         {
             if (action == null)
                 throw new ArgumentNullException(nameof(action));
-            s_queue.Add(action);
+            s_looper.Add(action);
         }
 
         /// <summary>Runs the action on the main thread and waits for it; its exception is rethrown here.</summary>
@@ -100,28 +106,52 @@ namespace AndroidStandIn
             }
         }
 
-        private static void Loop()
+        private sealed class Looper
         {
-            SynchronizationContext.SetSynchronizationContext(new MainContext());
-            foreach (var action in s_queue.GetConsumingEnumerable())
+            public readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+            public readonly Thread Thread;
+
+            public Looper()
             {
-                try
+                Thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+                Thread.Start();
+            }
+
+            public void Add(Action action)
+            {
+                try { Queue.Add(action); }
+                catch (InvalidOperationException) { }
+            }
+
+            private void Loop()
+            {
+                SynchronizationContext.SetSynchronizationContext(new MainContext(this));
+                foreach (var action in Queue.GetConsumingEnumerable())
                 {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    lock (s_errors)
-                        s_errors.Add(e);
-                    Console.Error.WriteLine("[main thread] unhandled: " + e);
-                    try { UnhandledException?.Invoke(e); } catch { }
+                    if (Queue.IsAddingCompleted)
+                        return;
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        lock (s_errors)
+                            s_errors.Add(e);
+                        Console.Error.WriteLine("[main thread] unhandled: " + e);
+                        try { UnhandledException?.Invoke(e); } catch { }
+                    }
                 }
             }
         }
 
         private sealed class MainContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => MainThread.Post(() => d(state));
+            private readonly Looper _looper;
+
+            public MainContext(Looper looper) => _looper = looper;
+
+            public override void Post(SendOrPostCallback d, object state) => _looper.Add(() => d(state));
 
             public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
 

@@ -38,6 +38,7 @@ namespace ZALVERO.Tests
 
         private Aplikacija()
         {
+            MainThread.Restart();
             SQLite.SQLiteAsyncConnection.ResetPool();
             foreach (var dir in Directory.GetDirectories(Home))
                 Directory.Delete(dir, true);
