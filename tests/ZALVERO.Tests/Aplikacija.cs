@@ -47,6 +47,7 @@ namespace ZALVERO.Tests
             Screen.Clear();
             Plugin.Fingerprint.CrossFingerprint.SetSensor(null);
             Android.Net.ConnectivityManager.Connected = true;
+            _greske = MainThread.Errors.Count;
             Server = Solnevan.Server.StartAsync().GetAwaiter().GetResult();
             Url = Server.Address();
         }
@@ -175,10 +176,14 @@ namespace ZALVERO.Tests
             lista.NotifyRowTapped(redak, null);
         });
 
+        private readonly int _greske;
+
+        /// <summary>What escaped on the main thread would have crashed the app on a phone.</summary>
         public void Dispose()
         {
             Dialogs.Responder = null;
             Server.StopAsync().GetAwaiter().GetResult();
+            Assert.Empty(MainThread.Errors.Skip(_greske));
         }
     }
 

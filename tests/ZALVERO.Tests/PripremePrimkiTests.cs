@@ -74,7 +74,7 @@ namespace ZALVERO.Tests
             Skeniraj(app, page, "3850001000028");
             app.Cekaj(() => Stavka("1001").Kolicina == 12, "skeniranje");
             Skeniraj(app, page, "3850001000028");
-            app.Cekaj(() => Stavka("1001").Kolicina == 24, "drugo skeniranje");
+            app.Cekaj(() => Stavka("1001").Kolicina == 24 && Aplikacija.Nadji<ZXing.Net.Mobile.Forms.ZXingScannerView>(page).IsAnalyzing, "drugo skeniranje");
 
             // "Lociranje" with its switch on: bread is not in the document and is added; an unknown code goes to the note.
             app.Klik("Lociranje");

@@ -409,9 +409,7 @@ namespace ZALVERO.Views.PripremePrimki
                         //Mala stanka između skeniranja uskaldu sa pronalaskom
                         await Task.Delay(750);
 
-                        // Leaving the page (e.g. for the lot page) during the pause releases the camera view.
-                        if (_scannerView != null)
-                            _isScanning = _scannerView.IsAnalyzing = true;
+                        _isScanning = _scannerView.IsAnalyzing = true;
                     }
                 }
             });
