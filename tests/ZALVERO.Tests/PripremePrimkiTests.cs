@@ -106,6 +106,13 @@ namespace ZALVERO.Tests
             Pritisni(mlijeko, "B");
             Assert.Contains("3850001000028", app.CekajDijalog("Dodatne šifre").Message);
 
+            // A quantity typed into a row is saved on the phone when the field is left.
+            var kolicina = Aplikacija.Na(() => Aplikacija.Nadji<Editor>(mlijeko));
+            Aplikacija.Na(() => kolicina.Text = "30");
+            Aplikacija.OstaviPolje(kolicina);
+            app.Cekaj(() => !page.IsBusy, "spremanje");
+            Assert.Equal(30m, Aplikacija.Na(() => DependencyService.Get<ZALVERO.Interfaces.ISql>().GetConnection().Table<StavkaPripremePrimke>().First(s => s.Sifra == "1001").Kolicina));
+
             // Sort by name.
             app.Klik("Sort");
             Aplikacija.Na(() => page.FindByName<Picker>("sortPicker").SelectedItem = "Naziv");
@@ -120,7 +127,7 @@ namespace ZALVERO.Tests
                 var d = app.Stanje.Dokument(201);
                 Assert.Equal("Zatvoren", d.Status);
                 Assert.Contains("Nepoznata roba: XYZ-9", d.Napomena);
-                Assert.Equal((524m, 101m), (app.Stanje.NaStanju(1, "0000101"), app.Stanje.NaStanju(2, "0000101")));
+                Assert.Equal((530m, 101m), (app.Stanje.NaStanju(1, "0000101"), app.Stanje.NaStanju(2, "0000101")));
             }
             app.Cekaj(() => { lock (app.Stanje.Lock) return app.Stanje.Outbox.Any(o => o.Vrsta == "Email" && o.Naslov == "PripremaPrimke: 1 - Dobavljac Veliki d.d."); }, "e-mail");
         }
@@ -166,7 +173,7 @@ namespace ZALVERO.Tests
             // Scanning with its switch off only locates the line and closes the camera.
             app.Klik("Skeniranje");
             Skeniraj(app, page, "3850001000011");
-            app.Cekaj(() => !page.FindByName<Grid>("_scannerLayout").IsVisible, "zatvaranje kamere");
+            app.Cekaj(() => !page.FindByName<Grid>("_scannerLayout").IsVisible && Aplikacija.Nadji<ZXing.Net.Mobile.Forms.ZXingScannerView>(page).IsAnalyzing, "zatvaranje kamere");
             Assert.Equal(0m, Stavka("1001").Kolicina);
 
             // An unknown ident answered NE adds nothing; answered DA it adds a line, which "-" takes to 0.

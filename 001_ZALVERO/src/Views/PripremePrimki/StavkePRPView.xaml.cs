@@ -619,6 +619,12 @@ namespace ZALVERO.Views.PripremePrimki
             ToggleNapomena(!NapomenaLayout.IsVisible);
         }
 
+        private void KolicinaInput_Unfocused(object sender, FocusEventArgs e)
+        {
+            // Količina upisana u redak sprema se kad polje izgubi fokus.
+            viewModel.UpdateCommand.Execute(((Editor)sender).BindingContext);
+        }
+
         private void NapomenaInput_Unfocused(object sender, FocusEventArgs e)
         {
             //Vraćanje Layout expansion na Unfocused fokusa
