@@ -22,15 +22,7 @@ namespace ZALVERO.Tests
             app.CekajUpotrebu("?osobaid=1&upotreba=21", "\"Ime\":\"Ana\"");
 
             var inventura = app.OtvoriInventuru("0000102");
-            app.Klik("Dodaj");
-            app.CekajStranicu<InputStavkeInventuraView>();
-            app.Upisi(app.Unosi()[0], "1001");
-            app.NapustiPolje(app.Unosi()[0]);
-            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
-            app.Klik("Dodaj stavku");
-            app.Cekaj(() => inventura.KosaraObservable.Count == 1, "stavku");
-            app.Natrag();
-            app.CekajStranicu<InventuraPage>();
+            DodajStavku(app, inventura, "1001");
             app.Natrag();
             app.CekajStranicu<Pages.IzborSkladistaPage>();
             app.Cekaj(() => Aplikacija.Polje(Aplikacija.Redovi<object>(lista).Single(s => Aplikacija.Polje(s, "Skladiste") == "0000102"), "Warning") == "?", "oznaku ?");
@@ -112,16 +104,7 @@ namespace ZALVERO.Tests
             using var app = Aplikacija.Pokreni();
             app.DodajProfil(Aplikacija.Ana);
             var inventura = app.OtvoriInventuru("0000102");
-            app.Klik("Dodaj");
-            app.CekajStranicu<InputStavkeInventuraView>();
-            app.Upisi(app.Unosi()[0], "1002");
-            app.NapustiPolje(app.Unosi()[0]);
-            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
-            app.Upisi(app.Unosi()[1], "12");
-            app.Klik("Dodaj stavku");
-            app.Cekaj(() => inventura.KosaraObservable.Count == 1, "stavku");
-            app.Natrag();
-            app.CekajStranicu<InventuraPage>();
+            DodajStavku(app, inventura, "1002", "12");
             app.Odgovori(d => d.Title == "Slanje Inventure");
             app.Alat("Pošalji");
             app.CekajToast("uspješno poslana");
@@ -151,15 +134,7 @@ namespace ZALVERO.Tests
             app.DodajProfil(Aplikacija.Ana);
             var lista = app.OtvoriSkladista();
             var inventura = app.OtvoriInventuru("0000101");
-            app.Klik("Dodaj");
-            app.CekajStranicu<InputStavkeInventuraView>();
-            app.Upisi(app.Unosi()[0], "1001");
-            app.NapustiPolje(app.Unosi()[0]);
-            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
-            app.Klik("Dodaj stavku");
-            app.Cekaj(() => inventura.KosaraObservable.Count == 1, "stavku");
-            app.Natrag();
-            app.CekajStranicu<InventuraPage>();
+            DodajStavku(app, inventura, "1001");
 
             app.Stanje.KomunikatorRadi = false;
             app.Odgovori(d => d.Title == "Slanje Inventure");
@@ -175,6 +150,23 @@ namespace ZALVERO.Tests
             app.Alat("Refresh");
             app.Cekaj(() => dok.Ucitan && !app.Vrh.IsBusy && Aplikacija.Redovi<object>(lista).Count == 2
                 && Aplikacija.Redovi<object>(lista).All(s => Aplikacija.Polje(s, "Warning") == ""), "učitanu inventuru");
+        }
+
+        /// <summary>"Dodaj": the ident typed and checked, the quantity if given, "Dodaj stavku", back on the count.</summary>
+        static void DodajStavku(Aplikacija app, InventuraPage inventura, string ident, string kolicina = null)
+        {
+            var n = Aplikacija.Na(() => inventura.KosaraObservable.Count);
+            app.Klik("Dodaj");
+            app.CekajStranicu<InputStavkeInventuraView>();
+            app.Upisi(app.Unosi()[0], ident);
+            app.NapustiPolje(app.Unosi()[0]);
+            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Nadji<Button>(app.Vrh, b => b.Text == "Dodaj stavku").IsEnabled, "potvrdu");
+            if (kolicina != null)
+                app.Upisi(app.Unosi()[1], kolicina);
+            app.Klik("Dodaj stavku");
+            app.Cekaj(() => inventura.KosaraObservable.Count == n + 1, "stavku");
+            app.Natrag();
+            app.CekajStranicu<InventuraPage>();
         }
     }
 }
