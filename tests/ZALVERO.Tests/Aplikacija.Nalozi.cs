@@ -19,11 +19,7 @@ namespace ZALVERO.Tests
         public MojiNaloziView OtvoriNaloge(string skladiste = "0000101")
         {
             Klik("Nalog za slaganje");
-            var izbor = CekajStranicu<SelectSkladistaView>();
-            var lista = Na(() => Nadji<CollectionView>(izbor));
-            Cekaj(() => lista.ItemsSource != null, "popis skladišta");
-            Na(() => lista.SelectedItem = lista.ItemsSource.Cast<Skladiste>().Single(s => s.Sifra == skladiste));
-            Klik("Izbor");
+            IzaberiSkladiste(skladiste);
             var stranica = CekajStranicu<MojiNaloziView>();
             Cekaj(() => !stranica.IsBusy, "kraj dohvata skladišta");
             return stranica;

@@ -21,13 +21,13 @@ namespace ZALVERO.Tests
 
             app.Klik("Provjera artikla");
             // No working warehouse yet: the page asks for one at once.
-            Izaberi(app, "0000101");
+            app.IzaberiSkladiste("0000101");
             app.CekajStranicu("Informacije o artiklu");
 
             app.Odgovori(d => d.Kind == DialogKind.Prompt ? "ML-1L" : null);
             app.Klik("Unos");
-            app.Cekaj(() => Tekstovi(app).Contains("Mlijeko 1L"), "artikl Mlijeko 1L");
-            var t = Tekstovi(app);
+            app.Cekaj(() => app.Tekstovi().Contains("Mlijeko 1L"), "artikl Mlijeko 1L");
+            var t = app.Tekstovi();
             Assert.Contains("1001", t);
             Assert.Contains("3850001000011", t);
             Assert.Contains("0000101", t);
@@ -42,19 +42,19 @@ namespace ZALVERO.Tests
             var skener = app.CekajStranicu<InfoScannerView>();
             Aplikacija.Na(() => Aplikacija.Nadji<ZXingScannerView>(skener).Scan("3850001000035"));
             app.CekajStranicu("Informacije o artiklu");
-            app.Cekaj(() => Tekstovi(app).Contains("Kruh bijeli"), "artikl Kruh bijeli");
+            app.Cekaj(() => app.Tekstovi().Contains("Kruh bijeli"), "artikl Kruh bijeli");
 
             // Another working warehouse reloads the item there: retail shows the MP price.
             app.Alat("Radno skladište");
-            Izaberi(app, "0000102");
-            app.Cekaj(() => Tekstovi(app).Contains("MP cijena:"), "MP cijena");
-            Assert.Contains(Cijena(1.50m), Tekstovi(app));
-            Assert.Equal(new[] { "0.00", "15.00", "15.00" }.Select(Broj), Tekstovi(app).SkipWhile(x => x != "Ukupno").Skip(1).Take(3));
+            app.IzaberiSkladiste("0000102");
+            app.Cekaj(() => app.Tekstovi().Contains("MP cijena:"), "MP cijena");
+            Assert.Contains(Cijena(1.50m), app.Tekstovi());
+            Assert.Equal(new[] { "0.00", "15.00", "15.00" }.Select(Broj), app.Tekstovi().SkipWhile(x => x != "Ukupno").Skip(1).Take(3));
 
             // Both warehouses count until "Ostala skladišta" narrows them.
             Assert.Equal(new[] { "0000101", "0000102" }, OstalaSkladista(app));
             app.Alat("Ostala skladišta");
-            Izaberi(app, "0000102");
+            app.IzaberiSkladiste("0000102");
             app.CekajToast("'Ostala skladišta' su ažurirana");
             Assert.Equal(new[] { "0000102" }, OstalaSkladista(app));
         }
@@ -65,33 +65,17 @@ namespace ZALVERO.Tests
             using var app = Aplikacija.Pokreni();
             app.DodajProfil(Aplikacija.Ana);
             app.Klik("Provjera artikla");
-            Izaberi(app, "0000102");
+            app.IzaberiSkladiste("0000102");
             app.CekajStranicu("Informacije o artiklu");
 
             app.Odgovori(d => d.Kind == DialogKind.Prompt ? "1002" : null);
             app.Klik("Unos");
-            app.Cekaj(() => Tekstovi(app).Contains("Kruh bijeli"), "artikl Kruh bijeli");
+            app.Cekaj(() => app.Tekstovi().Contains("Kruh bijeli"), "artikl Kruh bijeli");
 
             app.Odgovori(d => d.Kind == DialogKind.Prompt ? "NEMA-123" : null);
             app.Klik("Unos");
             app.CekajDijalog("NEMA-123");
-            Assert.Contains("Kruh bijeli", Tekstovi(app));
-        }
-
-        /// <summary>SelectSkladistaView: the row of the warehouse is selected, then "Izbor".</summary>
-        private static void Izaberi(Aplikacija app, string sifra)
-        {
-            var izbor = app.CekajStranicu<SelectSkladistaView>();
-            Aplikacija.Na(() =>
-            {
-                var lista = Aplikacija.Nadji<CollectionView>(izbor);
-                var skl = ((IEnumerable)lista.ItemsSource).Cast<Skladiste>().Single(s => s.Sifra == sifra);
-                if (lista.SelectionMode == SelectionMode.Multiple)
-                    lista.SelectedItems = new System.Collections.Generic.List<object> { skl };
-                else
-                    lista.SelectedItem = skl;
-            });
-            app.Klik(Aplikacija.Na(() => Aplikacija.Nadji<Button>(izbor, b => b.Text.StartsWith("Izbor")).Text));
+            Assert.Contains("Kruh bijeli", app.Tekstovi());
         }
 
         /// <summary>"Stanje ostalih skladišta" is tapped; the warehouses listed there, and back.</summary>
@@ -110,8 +94,6 @@ namespace ZALVERO.Tests
             return sifre;
         }
 
-        private static string[] Tekstovi(Aplikacija app) =>
-            Aplikacija.Na(() => Aplikacija.Svi(app.Vrh).OfType<Label>().Select(l => l.Text).Where(x => x != null).ToArray());
 
         private static string Broj(string invariant) =>
             decimal.Parse(invariant, System.Globalization.CultureInfo.InvariantCulture).ToString("#,##0.00#");

@@ -31,7 +31,7 @@ namespace ZALVERO.Tests
 
             // No warehouse yet: "Kreiraj dokument" opens the warehouse picker.
             app.Klik("Kreiraj dokument");
-            IzaberiSkladiste(app, "0000102");
+            app.IzaberiSkladiste("0000102");
             app.CekajStranicu<CreatePovratView>();
 
             // No partner yet: it opens the partner search.
@@ -188,7 +188,7 @@ namespace ZALVERO.Tests
             app.CekajStranicu<CreatePovratView>();
             Assert.True(string.IsNullOrEmpty(Polje<Label>(zaglavlje, "skladisteLabel").Text));
             app.Klik("Kreiraj dokument");
-            IzaberiSkladiste(app, "0000101");
+            app.IzaberiSkladiste("0000101");
             app.CekajStranicu<CreatePovratView>();
             Assert.Equal("0000101 Veleprodaja Zagreb", Polje<Label>(zaglavlje, "skladisteLabel").Text);
 
@@ -331,7 +331,7 @@ namespace ZALVERO.Tests
             {
                 // The warehouse row is tapped (the last one chosen is offered first).
                 Aplikacija.Na(() => ((TapGestureRecognizer)((View)skl.Parent.Parent).GestureRecognizers.Single()).SendTapped((View)skl.Parent.Parent));
-                IzaberiSkladiste(app, skladiste);
+                app.IzaberiSkladiste(skladiste);
                 app.CekajStranicu<CreatePovratView>();
             }
             app.Klik("Kreiraj dokument");
@@ -389,16 +389,6 @@ namespace ZALVERO.Tests
         private static System.Collections.Generic.List<Povrat> Povrati(MojiPovratiView lista) =>
             ((ViewModels.Povrati.PovratiViewModel)lista.BindingContext).PovratCollection.ToList();
 
-        private static void IzaberiSkladiste(Aplikacija app, string sifra)
-        {
-            var izbor = app.CekajStranicu<SelectSkladistaView>();
-            Aplikacija.Na(() =>
-            {
-                var cv = Aplikacija.Nadji<CollectionView>(izbor);
-                cv.SelectedItem = cv.ItemsSource.Cast<Skladiste>().Single(s => s.Sifra == sifra);
-            });
-            app.Klik("Izbor");
-        }
 
         private static void IzaberiPartnera(Aplikacija app, string tip, string tekst, int partnerId)
         {

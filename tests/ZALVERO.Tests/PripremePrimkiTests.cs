@@ -53,7 +53,7 @@ namespace ZALVERO.Tests
 
             // Another active warehouse shows its own preparations (none held there).
             app.Alat("Promijeni aktivno skladište");
-            IzaberiSkladiste(app, "0000102");
+            app.IzaberiSkladiste("0000102");
             app.Cekaj(() => view.FindByName<Label>("AktivnoSkladisteSifraLabel").Text == "0000102", "skladište 0000102");
             Assert.Empty(((PripremePrimkiViewModel)view.BindingContext).PripremaPrimkeCollection);
         }
@@ -280,16 +280,8 @@ namespace ZALVERO.Tests
         static MojePripremePrimkiView OtvoriPripreme(Aplikacija app, string skladiste)
         {
             app.Klik("Priprema primke");
-            IzaberiSkladiste(app, skladiste);
+            app.IzaberiSkladiste(skladiste);
             return app.CekajStranicu<MojePripremePrimkiView>();
-        }
-
-        static void IzaberiSkladiste(Aplikacija app, string skladiste)
-        {
-            var izbor = app.CekajStranicu<SelectSkladistaView>();
-            var cv = Aplikacija.Na(() => Aplikacija.Nadji<CollectionView>(izbor));
-            Aplikacija.Na(() => cv.SelectedItem = cv.ItemsSource.Cast<Models.Skladiste>().First(s => s.Sifra == skladiste));
-            app.Klik("Izbor");
         }
     }
 }
