@@ -86,32 +86,23 @@ namespace ZALVERO.Tests
             app.CekajDijalog("Tražena roba nije pronađena u 4D Wandu");
             app.Cekaj(() => vm.CurrentPRP.Napomena?.Contains("Nepoznata roba: XYZ-9") == true, "napomena");
 
-            // The row buttons: + / - on yoghurt (+ asks for its lots), X opens its lots, B shows milk's extra codes.
-            var jogurt = Redak(page, Stavka("2001"));
-            Pritisni(jogurt, "+");
-            app.CekajStranicu("Lot brojevi stavke");
-            app.Natrag();
-            app.CekajStranicu<StavkePRPView>();
-            Assert.Equal(1m, Stavka("2001").Kolicina);
-            Pritisni(jogurt, "-");
-            app.Cekaj(() => Stavka("2001").Kolicina == 0, "oduzimanje");
-            Pritisni(jogurt, "X");
-            app.CekajStranicu("Lot brojevi stavke");
-            app.Natrag();
-            app.CekajStranicu<StavkePRPView>();
-            Assert.False(Aplikacija.Na(() => Aplikacija.Nadji<Button>(jogurt, b => b.Text == "B").IsEnabled));
+            // The rows built in code: milk's extra codes, yoghurt's lot button opens its lots.
             var mlijeko = Redak(page, Stavka("1001"));
-            var opis = Aplikacija.Na(() => Aplikacija.Nadji<Label>(mlijeko, l => l.FormattedText != null).FormattedText.ToString());
-            Assert.True(new[] { "Mlijeko 1L", "3850001000011", "1001" }.All(opis.Contains), opis);
-            Pritisni(mlijeko, "B");
+            Aplikacija.TapniOznaku(mlijeko, "Dodatne šifre");
             Assert.Contains("3850001000028", app.CekajDijalog("Dodatne šifre").Message);
+            app.Cekaj(() => !page.IsBusy, "slobodnu stranicu");
+            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(Redak(page, Stavka("2001")), b => b.StyleId == "serijskiLotButton")).SendClicked());
+            app.CekajStranicu("Lot brojevi stavke");
+            app.Natrag();
+            app.CekajStranicu<StavkePRPView>();
 
-            // A quantity typed into a row is saved on the phone when the field is left.
-            var kolicina = Aplikacija.Na(() => Aplikacija.Nadji<Editor>(mlijeko));
-            Aplikacija.Na(() => kolicina.Text = "30");
-            Aplikacija.OstaviPolje(kolicina);
+            // A quantity typed into a row is saved on the phone when the field is left; "Naručeno" levels it.
+            UpisiKolicinu(app, page, Stavka("1001"), "30");
             app.Cekaj(() => !page.IsBusy, "spremanje");
-            Assert.Equal(30m, Aplikacija.Na(() => DependencyService.Get<ZALVERO.Interfaces.ISql>().GetConnection().Table<StavkaPripremePrimke>().First(s => s.Sifra == "1001").Kolicina));
+            Assert.Equal(30m, Spremljeno("1001"));
+            Aplikacija.TapniOznaku(mlijeko, "Naručeno");
+            app.Cekaj(() => !page.IsBusy && Stavka("1001").Kolicina == 24, "izjednačavanje");
+            Assert.Equal(24m, Spremljeno("1001"));
 
             // Sort by name.
             app.Klik("Sort");
@@ -127,7 +118,7 @@ namespace ZALVERO.Tests
                 var d = app.Stanje.Dokument(201);
                 Assert.Equal("Zatvoren", d.Status);
                 Assert.Contains("Nepoznata roba: XYZ-9", d.Napomena);
-                Assert.Equal((530m, 101m), (app.Stanje.NaStanju(1, "0000101"), app.Stanje.NaStanju(2, "0000101")));
+                Assert.Equal((524m, 101m), (app.Stanje.NaStanju(1, "0000101"), app.Stanje.NaStanju(2, "0000101")));
             }
             app.Cekaj(() => { lock (app.Stanje.Lock) return app.Stanje.Outbox.Any(o => o.Vrsta == "Email" && o.Naslov == "PripremaPrimke: 1 - Dobavljac Veliki d.d."); }, "e-mail");
         }
@@ -176,7 +167,7 @@ namespace ZALVERO.Tests
             app.Cekaj(() => !page.FindByName<Grid>("_scannerLayout").IsVisible && Aplikacija.Nadji<ZXing.Net.Mobile.Forms.ZXingScannerView>(page).IsAnalyzing, "zatvaranje kamere");
             Assert.Equal(0m, Stavka("1001").Kolicina);
 
-            // An unknown ident answered NE adds nothing; answered DA it adds a line, which "-" takes to 0.
+            // An unknown ident answered NE adds nothing; answered DA it adds a line, typed to 0 in its row.
             app.Odgovori(d => !(d.Message ?? "").Contains("Želite li dodati stavku?"));
             app.Klik("Lociranje");
             Trazi(app, page, "3850001000035");
@@ -186,22 +177,22 @@ namespace ZALVERO.Tests
             app.Odgovori(d => true);
             Trazi(app, page, "3850001000035");
             app.Cekaj(() => Stavka("1002") != null, "nova stavka");
-            Pritisni(Redak(page, Stavka("1002")), "-");
-            app.Cekaj(() => Stavka("1002").Kolicina == 0, "oduzimanje");
-
+            UpisiKolicinu(app, page, Stavka("1002"), "0");
             Posalji(app, page, "Stavka je ručno kreirana i sadrži količinu nula (0).");
-            Pritisni(Redak(page, Stavka("1002")), "+");
-            app.Cekaj(() => !page.IsBusy && Stavka("1002").Kolicina == 1, "dodavanje");
+
+            // Deleted from its row, the hand-made line no longer holds the send up.
+            Aplikacija.TapniOznaku(Redak(page, Stavka("1002")), "Obriši stavku");
+            app.Cekaj(() => Stavka("1002") == null, "brisanje");
 
             // A lot item needs its lots, and a serial one its serials (serial entry is mandatory for PRP).
-            Pritisni(Redak(page, Stavka("2001")), "+");
+            UpisiKolicinu(app, page, Stavka("2001"), "1");
             app.CekajStranicu("Lot brojevi stavke");
             app.Natrag();
             app.CekajStranicu<StavkePRPView>();
             Posalji(app, page, "Na stavci nije upisana ispravna količina lotova.");
-            Pritisni(Redak(page, Stavka("2001")), "-");
-            app.Cekaj(() => !page.IsBusy && Stavka("2001").Kolicina == 0, "oduzimanje");
-            Pritisni(Redak(page, Stavka("3001")), "+");
+            UpisiKolicinu(app, page, Stavka("2001"), "0");
+            app.Cekaj(() => !page.IsBusy, "spremanje");
+            Aplikacija.TapniOznaku(Redak(page, Stavka("3001")), "Naručeno");
             app.CekajStranicu("Serijski brojevi stavke");
             app.Natrag();
             app.CekajStranicu<StavkePRPView>();
@@ -247,8 +238,18 @@ namespace ZALVERO.Tests
             return redak;
         });
 
-        static void Pritisni(View redak, string tekst) =>
-            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(redak, b => b.Text == tekst)).SendClicked());
+        /// <summary>Types a quantity into the line's row and leaves the field.</summary>
+        static void UpisiKolicinu(Aplikacija app, StavkePRPView page, StavkaPripremePrimke stavka, string kolicina)
+        {
+            app.Cekaj(() => !page.IsBusy, "slobodnu stranicu");
+            var polje = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Redak(page, stavka)));
+            Aplikacija.Na(() => polje.Text = kolicina);
+            Aplikacija.OstaviPolje(polje);
+        }
+
+        /// <summary>The line's quantity as stored on the phone.</summary>
+        static decimal Spremljeno(string sifra) => Aplikacija.Na(() =>
+            DependencyService.Get<ZALVERO.Interfaces.ISql>().GetConnection().Table<StavkaPripremePrimke>().First(s => s.Sifra == sifra).Kolicina);
 
         /// <summary>Takes the PRP for Ana on the back-end, refreshes "Pripreme primki" and taps its row.</summary>
         static StavkePRPView OtvoriStavke(Aplikacija app, int prpId)

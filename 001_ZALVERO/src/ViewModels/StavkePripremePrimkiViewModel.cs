@@ -187,13 +187,6 @@ namespace ZALVERO.ViewModels
             }
         }
 
-        // The row buttons of StavkePRPView.xaml. Their parameter is the row's _stavkaEditLayout,
-        // whose BindingContext is the line.
-        public ICommand ButtonClickAtribut => new Command<View>(v => Navigation.PushAsync(new SerijskiLotListView((StavkaPripremePrimke)v.BindingContext)));
-        public ICommand ButtonClickedSubstract => new Command<View>(v => { ((StavkaPripremePrimke)v.BindingContext).Kolicina--; UpdateStavka(v.BindingContext); });
-        public ICommand ButtonClickedAdd => new Command<View>(v => { ((StavkaPripremePrimke)v.BindingContext).Kolicina++; UpdateStavka(v.BindingContext); });
-        public ICommand ButtonClickBarcode => new Command<View>(v => Navigation.NavigationStack.Last().DisplayAlert("Dodatne šifre", string.Join("\n", ((StavkaPripremePrimke)v.BindingContext).DodatneSifre), "OK"));
-
         public ICommand LevelCommand => new Command<StavkaPripremePrimke>(LevelKolicina);
         private void LevelKolicina(StavkaPripremePrimke stavka)
         {

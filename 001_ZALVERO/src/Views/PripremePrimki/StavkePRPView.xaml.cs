@@ -52,6 +52,7 @@ namespace ZALVERO.Views.PripremePrimki
         public StavkePRPView(PripremaPrimke prp)
         {
             InitializeComponent();
+            BuildListSelector();
 
             viewModel = new StavkePripremePrimkiViewModel(Navigation, prp);
             BindingContext = viewModel;
@@ -617,12 +618,6 @@ namespace ZALVERO.Views.PripremePrimki
         private void NapomenaButton_Clicked(object sender, EventArgs e)
         {
             ToggleNapomena(!NapomenaLayout.IsVisible);
-        }
-
-        private void KolicinaInput_Unfocused(object sender, FocusEventArgs e)
-        {
-            // Količina upisana u redak sprema se kad polje izgubi fokus.
-            viewModel.UpdateCommand.Execute(((Editor)sender).BindingContext);
         }
 
         private void NapomenaInput_Unfocused(object sender, FocusEventArgs e)
