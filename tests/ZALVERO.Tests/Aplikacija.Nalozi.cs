@@ -70,8 +70,8 @@ namespace ZALVERO.Tests
             Cekaj(() => skener.IsAnalyzing || Vrh != stranica, "obradu koda " + kod);
         }
 
-        /// <summary>One row of the page's order-line list, as the CollectionView would realize it for the line.</summary>
-        public static View RedakNaloga(StavkeNalogaView stranica, StavkaNalogaZaSlaganje stavka) => Na(() =>
+        /// <summary>One row of the page's line list (picking order or receipt preparation), as the CollectionView would realize it for the line.</summary>
+        public static View Redak(ContentPage stranica, object stavka) => Na(() =>
         {
             var red = (View)stranica.FindByName<CollectionView>("stavkeCollectionView").ItemTemplate.CreateContent();
             red.BindingContext = stavka;

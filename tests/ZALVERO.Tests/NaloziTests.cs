@@ -108,9 +108,9 @@ namespace ZALVERO.Tests
             Assert.Equal(new[] { "Busilica X100", "Jogurt 0,5L", "Mlijeko 1L" }, Aplikacija.Na(() => vm.Stavke.Select(s => s.Naziv).ToArray()));
 
             // Tapping a row's requested quantity picks all of it; a lot line then asks for its lots.
-            Aplikacija.TapniOznaku(Aplikacija.RedakNaloga(stranica, mlijeko), "Traženo");
+            Aplikacija.TapniOznaku(Aplikacija.Redak(stranica, mlijeko), "Traženo");
             app.Cekaj(() => mlijeko.SlozenaKolicina == 12 && !stranica.IsBusy, "izjednačenje");
-            Aplikacija.TapniOznaku(Aplikacija.RedakNaloga(stranica, jogurt), "Traženo");
+            Aplikacija.TapniOznaku(Aplikacija.Redak(stranica, jogurt), "Traženo");
             app.CekajStranicu("Lot brojevi stavke");
             Assert.Equal(5, jogurt.SlozenaKolicina);
             app.Natrag();
@@ -119,7 +119,7 @@ namespace ZALVERO.Tests
 
             // Typing a picked quantity above the requested one warns, and the quantity is kept.
             var busilica = vm.CurrentNalog.Stavke[2];
-            var kolicina = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Aplikacija.RedakNaloga(stranica, busilica)));
+            var kolicina = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Aplikacija.Redak(stranica, busilica)));
             app.Upisi(kolicina, "2");
             Aplikacija.OstaviPolje(kolicina);
             app.CekajDijalog("Složena količina je veća od tražene!");

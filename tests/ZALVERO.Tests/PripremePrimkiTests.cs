@@ -87,11 +87,11 @@ namespace ZALVERO.Tests
             app.Cekaj(() => vm.CurrentPRP.Napomena?.Contains("Nepoznata roba: XYZ-9") == true, "napomena");
 
             // The rows built in code: milk's extra codes, yoghurt's lot button opens its lots.
-            var mlijeko = Redak(page, Stavka("1001"));
+            var mlijeko = Aplikacija.Redak(page, Stavka("1001"));
             Aplikacija.TapniOznaku(mlijeko, "Dodatne šifre");
             Assert.Contains("3850001000028", app.CekajDijalog("Dodatne šifre").Message);
             app.Cekaj(() => !page.IsBusy, "slobodnu stranicu");
-            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(Redak(page, Stavka("2001")), b => b.StyleId == "serijskiLotButton")).SendClicked());
+            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(Aplikacija.Redak(page, Stavka("2001")), b => b.StyleId == "serijskiLotButton")).SendClicked());
             app.CekajStranicu("Lot brojevi stavke");
             app.Natrag();
             app.CekajStranicu<StavkePRPView>();
@@ -181,7 +181,7 @@ namespace ZALVERO.Tests
             Posalji(app, page, "Stavka je ručno kreirana i sadrži količinu nula (0).");
 
             // Deleted from its row, the hand-made line no longer holds the send up.
-            Aplikacija.TapniOznaku(Redak(page, Stavka("1002")), "Obriši stavku");
+            Aplikacija.TapniOznaku(Aplikacija.Redak(page, Stavka("1002")), "Obriši stavku");
             app.Cekaj(() => Stavka("1002") == null, "brisanje");
 
             // A lot item needs its lots, and a serial one its serials (serial entry is mandatory for PRP).
@@ -192,7 +192,7 @@ namespace ZALVERO.Tests
             Posalji(app, page, "Na stavci nije upisana ispravna količina lotova.");
             UpisiKolicinu(app, page, Stavka("2001"), "0");
             app.Cekaj(() => !page.IsBusy, "spremanje");
-            Aplikacija.TapniOznaku(Redak(page, Stavka("3001")), "Naručeno");
+            Aplikacija.TapniOznaku(Aplikacija.Redak(page, Stavka("3001")), "Naručeno");
             app.CekajStranicu("Serijski brojevi stavke");
             app.Natrag();
             app.CekajStranicu<StavkePRPView>();
@@ -229,20 +229,11 @@ namespace ZALVERO.Tests
             });
         }
 
-        /// <summary>A row of the lines list as its template builds it (rows are not realized without a renderer).</summary>
-        static View Redak(StavkePRPView page, StavkaPripremePrimke stavka) => Aplikacija.Na(() =>
-        {
-            var cv = page.FindByName<CollectionView>("stavkeCollectionView");
-            var redak = (View)cv.ItemTemplate.CreateContent();
-            redak.BindingContext = stavka;
-            return redak;
-        });
-
         /// <summary>Types a quantity into the line's row and leaves the field.</summary>
         static void UpisiKolicinu(Aplikacija app, StavkePRPView page, StavkaPripremePrimke stavka, string kolicina)
         {
             app.Cekaj(() => !page.IsBusy, "slobodnu stranicu");
-            var polje = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Redak(page, stavka)));
+            var polje = Aplikacija.Na(() => Aplikacija.Nadji<Entry>(Aplikacija.Redak(page, stavka)));
             Aplikacija.Na(() => polje.Text = kolicina);
             Aplikacija.OstaviPolje(polje);
         }

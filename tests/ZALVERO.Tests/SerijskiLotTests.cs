@@ -31,7 +31,7 @@ namespace ZALVERO.Tests
             var (stranica, jogurt) = Stavka(app, 3);
 
             // Tapping the requested quantity picks 5 and opens the line's lots; "Unos" a lot.
-            Aplikacija.TapniOznaku(Aplikacija.RedakNaloga(stranica, jogurt), "Traženo");
+            Aplikacija.TapniOznaku(Aplikacija.Redak(stranica, jogurt), "Traženo");
             var lista = app.CekajStranicu<SerijskiLotListView>();
             Assert.Equal("Lot brojevi stavke", lista.Title);
             app.Klik("Unos");
@@ -83,7 +83,7 @@ namespace ZALVERO.Tests
             var (stranica, busilica) = Stavka(app, 4);
 
             // The row's "Serijski" button opens the line's serial numbers.
-            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(Aplikacija.RedakNaloga(stranica, busilica), b => b.StyleId == "serijskiLotButton")).SendClicked());
+            Aplikacija.Na(() => ((IButtonController)Aplikacija.Nadji<Button>(Aplikacija.Redak(stranica, busilica), b => b.StyleId == "serijskiLotButton")).SendClicked());
             var lista = app.CekajStranicu<SerijskiLotListView>();
             Assert.Equal("Serijski brojevi stavke", lista.Title);
 
