@@ -223,10 +223,10 @@ namespace ZALVERO.Extensions
             if (!IsOpen)
                 CurrentMessage = await OpenSocketAsync(); ;
 
-            // Only the exact text "Error" stops here.
-            if (CurrentMessage == "Error")
+            // Any open result starting with "Error" stops here and is returned as "Error".
+            if (CurrentMessage != null && CurrentMessage.StartsWith("Error", StringComparison.Ordinal))
             {
-                return CurrentMessage;
+                return "Error";
             }
 
             SocketPoruka.Zaglavlje.Zahtjev = zahtjevID;
