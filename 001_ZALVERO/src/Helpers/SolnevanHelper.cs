@@ -49,6 +49,7 @@ namespace ZALVERO.Helpers
                         {
                             var poruka2 = App.Solnevan.ProcitajProuku(odgovor2);
                             var robaZaliha = poruka2["odgovor"]["robe"]?.Value<JArray>().ToObject<List<Roba>>().FirstOrDefault();
+                            robaZaliha = robaZaliha ?? new Roba() { Naziv = "Nepoznati artikl" };
                             // The quantity returned by the ID lookup for the scanned input is
                             // kept. Only the stock data comes from the second reply.
                             robaZaliha.Kolicina = robaId.Kolicina;
@@ -340,7 +341,7 @@ namespace ZALVERO.Helpers
                 // to list items in the same order as the joined basket codes.
                 for (int i = 0; i < robaList.Count; i++)
                 {
-                    if (robaList[i] != null && robaList[i].RobaID != 0 && robaListZaliha[ri] != null)
+                    if (robaList[i] != null && robaList[i].RobaID != 0 && robaListZaliha != null && ri < robaListZaliha.Count && robaListZaliha[ri] != null)
                     {
                         // Inventory rows show total stock (Zaliha); order rows show Raspolozivo.
                         // The format keeps two to three decimals with grouping: 1234.5 becomes
