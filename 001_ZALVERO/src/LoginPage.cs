@@ -537,7 +537,7 @@ namespace ZALVERO
             if (EntryFocus)
             {
                 PIN = KeyValueHelper.GetValueByKey(TypeOfKey.PIN);
-                if (string.IsNullOrEmpty(PIN))
+                if (string.IsNullOrWhiteSpace(PIN))
                 {
                     if (PinEntry1 != null && PinEntry1.IsFocused) PinEntry1.Unfocus();
 
