@@ -136,8 +136,8 @@ namespace ZALVERO.Models.NaloziZaSlaganje
         {
             try
             {
-                // The order row is saved before its lines. Results of the line saves are not
-                // checked, so "1" reports only the order row.
+                // The order row is saved before its lines. A line that fails to save ends the
+                // save, and its result is returned.
                 var msg = base.InsertOrUpdate();
                 if (msg.Contains("Error:"))
                     return msg;
@@ -145,7 +145,12 @@ namespace ZALVERO.Models.NaloziZaSlaganje
                 if (this.Stavke != null && this.Stavke.Any())
                 {
                     var conn = DependencyService.Get<Interfaces.ISql>().GetConnectionAsync();
-                    this.Stavke.ForEach(x => x.InsertOrUpdate());
+                    foreach (var x in this.Stavke)
+                    {
+                        var stavkaMsg = x.InsertOrUpdate();
+                        if (stavkaMsg.Contains("Error:"))
+                            return stavkaMsg;
+                    }
                 }
                 return "1";
             }

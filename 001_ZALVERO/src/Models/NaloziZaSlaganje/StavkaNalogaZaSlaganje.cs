@@ -271,19 +271,29 @@ namespace ZALVERO.Models.NaloziZaSlaganje
 
                 if (this.SerijskiLotLista != null && this.SerijskiLotLista.Any())
                 {
-                    this.SerijskiLotLista.ForEach(x => x.InsertOrUpdate());
+                    foreach (var x in this.SerijskiLotLista)
+                    {
+                        var lotMsg = x.InsertOrUpdate();
+                        if (lotMsg != null && lotMsg.Contains("Error:"))
+                            return lotMsg;
+                    }
                 }
 
                 if (this.DodatneSifre != null && this.DodatneSifre.Any())
                 {
                     // Extra codes are saved only after the line row saved without "Error:".
-                    this.DodatneSifre.ForEach(y => y.InsertOrUpdate());
+                    foreach (var y in this.DodatneSifre)
+                    {
+                        var sifraMsg = y.InsertOrUpdate();
+                        if (sifraMsg != null && sifraMsg.Contains("Error:"))
+                            return sifraMsg;
+                    }
                 }
                 return "1";
             }
             catch (System.Exception e)
             {
-                return $"InsertOrUpdate<NalogZaSlaganje>: EXC: {e.Message}";
+                return $"InsertOrUpdate<NalogZaSlaganje>:Error:EXC: {e.Message}";
             }
         }
 
