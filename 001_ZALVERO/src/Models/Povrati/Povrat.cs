@@ -64,7 +64,11 @@ namespace ZALVERO.Models.Povrati
 
                 if (Stavke != null && Stavke.Any())
                 {
-                    Stavke.ForEach(x => { x.InsertOrUpdate(); });
+                    foreach (var stavka in Stavke)
+                    {
+                        var stavkaResult = stavka.InsertOrUpdate();
+                        if (stavkaResult != null && (stavkaResult.Contains("Error:") || stavkaResult.Contains("EXC:"))) { return stavkaResult; }
+                    }
                 }
                 return "1";
             }
