@@ -60,7 +60,12 @@ namespace ZALVERO.Models.Povrati
                 // saved.
                 if (this.SerijskiLotLista != null && this.SerijskiLotLista.Any())
                 {
-                    this.SerijskiLotLista.ForEach(x => x.InsertOrUpdate());
+                    foreach (var lot in this.SerijskiLotLista)
+                    {
+                        var lotMsg = lot.InsertOrUpdate();
+                        if (lotMsg.Contains("Error:"))
+                            return lotMsg;
+                    }
                 }
                 return "1";
             }
