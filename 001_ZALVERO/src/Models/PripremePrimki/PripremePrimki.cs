@@ -134,7 +134,9 @@ namespace ZALVERO.Models.PripremePrimki
                 if (Stavke != null && Stavke.Any())
                 {
                     var conn = DependencyService.Get<ISql>().GetConnectionAsync();
-                    Stavke.ForEach(x => { x.InsertOrUpdate(); });
+                    string stavkeResult = null;
+                    Stavke.ForEach(x => { var r = x.InsertOrUpdate(); if (r != "1" && stavkeResult == null) { stavkeResult = r; } });
+                    if (stavkeResult != null) { return stavkeResult; }
                 }
                 return "1";
             }
@@ -332,15 +334,16 @@ namespace ZALVERO.Models.PripremePrimki
                 var baseResult = base.InsertOrUpdate();
                 if (baseResult.Contains("Error:")) { return baseResult; }
 
+                string greska = null;
                 if (SerijskiLotLista != null && SerijskiLotLista.Any())
                 {
-                    SerijskiLotLista.ForEach(x => { x.InsertOrUpdate(); });
+                    SerijskiLotLista.ForEach(x => { var r = x.InsertOrUpdate(); if (r != "1" && greska == null) { greska = r; } });
                 }
                 if (DodatneSifre != null && DodatneSifre.Any())
                 {
-                    DodatneSifre.ForEach(y => { y.InsertOrUpdate(); });
+                    DodatneSifre.ForEach(y => { var r = y.InsertOrUpdate(); if (r != "1" && greska == null) { greska = r; } });
                 }
-                return "1";
+                return greska ?? "1";
             }
             catch (Exception ex)
             {
