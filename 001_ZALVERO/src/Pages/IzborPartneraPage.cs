@@ -474,7 +474,7 @@ namespace ZALVERO.Pages
                 {
                     // The usage report runs even after a failure or an early return, with the
                     // number of partners that were attempted.
-                    await App.Taskmania.PrijavaUpotrebe(UpotrebaType.Narudzba, $"ZALVERO - Slanje SVIH narudžbi ({nezavrseneNarudzbe.Count})", 1).ConfigureAwait(false);
+                    await App.Taskmania.PrijavaUpotrebe(UpotrebaType.Narudzba, $"ZALVERO - Slanje SVIH narudžbi ({nezavrseneNarudzbe.Count})", 1);
                     IsBusy = false;
                 }
             }
@@ -568,8 +568,14 @@ namespace ZALVERO.Pages
                 // read.
                 await httpClient.PostAsJsonAsync(azurirajKosaruURL, stavkeObjekt);
                 HttpResponseMessage resNarudzba = await httpClient.PostAsJsonAsync(izvrsiNarudzbuURL, new HashMessage(statusNapomena));
+                if (!resNarudzba.IsSuccessStatusCode)
+                {
+                    string responseContent = await resNarudzba.Content.ReadAsStringAsync();
+                    await DisplayAlert("Greška: " + ((int)resNarudzba.StatusCode).ToString() + " " + resNarudzba.StatusCode.ToString(), "Web server je vratio grešku. Provjerite značenje greške i pokušajte ponovno.\nOpis: " + responseContent, "OK");
+                    return;
+                }
 
-                // The basket file is moved as soon as the order post returns, and the status row
+                // The basket file is moved as soon as the order post succeeds, and the status row
                 // is written afterwards from the order response.
                 DependencyService.Get<ISaveAndLoad>().MoveFile(partner, filename);
 
@@ -652,7 +658,7 @@ namespace ZALVERO.Pages
             {
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    string ucitanaNarudzbaURL = $"{App.CurrentProfil.UrlAdresa}/Narudzba/UcitanaNarudzba?id=";
+                    string ucitanaNarudzbaURL = (App.CurrentProfil.UrlAdresa.Contains("http://") || App.CurrentProfil.UrlAdresa.Contains("https://")) ? $"{App.CurrentProfil.UrlAdresa}/Narudzba/UcitanaNarudzba?id=" : $"http://{App.CurrentProfil.UrlAdresa}/Narudzba/UcitanaNarudzba?id=";
                     if (DependencyService.Get<IMessage>().IsOnline())
                     {
                         HttpResponseMessage resNarudzba = await httpClient.PostAsJsonAsync(ucitanaNarudzbaURL + brojNarudzbe, "");
@@ -805,7 +811,7 @@ namespace ZALVERO.Pages
                         // The first entry's OsobaID is taken as the user's ID for the statistics
                         // call and the NoLoad lookup.
                         int osobaID = Convert.ToInt32(content[0].OsobaID);
-                        await App.Taskmania.PrijavaStat(ucitajParametreURL, message, osobaID, 20).ConfigureAwait(false);
+                        await App.Taskmania.PrijavaStat(ucitajParametreURL, message, osobaID, 20);
 
                         // Provjera statusa i učitavanje u WandStatusima
                         IEnumerable<Status> noLoadStatus = DependencyService.Get<IFileHelper>().SelectAllStatus().Where(s => s.StatusValue == "NoLoad" && s.OsobaID == osobaID);
@@ -816,7 +822,7 @@ namespace ZALVERO.Pages
                             // Any reply other than these counts as loaded, and every NoLoad row
                             // for this person is reset to Ready before the list is built. The list
                             // therefore shows no "!" for them.
-                            if (wsResult != "Error" && wsResult != "Log" && wsResult != "Relay" && wsResult != string.Empty)
+                            if (!string.IsNullOrEmpty(wsResult) && wsResult != "Error" && wsResult != "Log" && wsResult != "Relay" && wsResult != "Open")
                             {
                                 foreach (Status item in noLoadStatus)
                                 {
