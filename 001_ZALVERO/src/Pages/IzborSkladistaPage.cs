@@ -296,6 +296,10 @@ namespace ZALVERO.Pages
         {
             if (DependencyService.Get<IMessage>().IsOnline() == true)
             {
+                if (KeyValueHelper.GetIntByKey(TypeOfKey.AktivniProfil) == -1)
+                {
+                    return new List<SkladistaInventura>();
+                }
                 Profil profil = DependencyService.Get<IFileHelper>().SelectAllProfil()[KeyValueHelper.GetIntByKey(TypeOfKey.AktivniProfil)];
                 string skladistaURL = profil.UrlAdresa + "/Osoba/SkladistaInventure";
                 string ucitajParametreURL = profil.UrlAdresa + "/Osoba/SviParametriV1";
@@ -344,11 +348,11 @@ namespace ZALVERO.Pages
                         if (noLoadStatus.Any())
                         {
                             // "NoLoad" rows are promoted only when the load request returns
-                            // something other than "Error", "Log", "Relay" or an empty string.
+                            // something other than "Error", "Log", "Relay", "Open" or an empty string.
                             // Promoted rows keep their Napomena and clear BrojNarudzbe.
                             var wsResult = await App.Solnevan.PosaljiZahtjev(TypeOfZahtjev.UcitajDokument, "Ucitaj", 50, 0, null, String.Empty, String.Empty);
                             await Task.Delay(100);
-                            if (wsResult != "Error" && wsResult != "Log" && wsResult != "Relay" && wsResult != String.Empty)
+                            if (!String.IsNullOrEmpty(wsResult) && wsResult != "Error" && wsResult != "Log" && wsResult != "Relay" && wsResult != "Open")
                             {
                                 foreach (var item in noLoadStatus)
                                 {
@@ -530,11 +534,11 @@ namespace ZALVERO.Pages
                 using (HttpClient httpClient = new HttpClient())
                 {
                     var url = App.CurrentProfil.UrlAdresa + "/Narudzba/UcitanaNarudzba?id=";
-                    // The request and the read of the reply both block until the server answers.
-                    var resultJson = httpClient.PostAsJsonAsync(url + brojNarudzbe, "").Result;
+                    // The request and the read of the reply are both awaited until the server answers.
+                    var resultJson = await httpClient.PostAsJsonAsync(url + brojNarudzbe, "");
 
-                    var result = resultJson.Content.ReadAsStringAsync();
-                    if (result.Result == "0")
+                    var result = await resultJson.Content.ReadAsStringAsync();
+                    if (result == "0")
                     {
                         StatusInventura statusInv = new StatusInventura
                         {
@@ -546,7 +550,7 @@ namespace ZALVERO.Pages
                         };
                         DependencyService.Get<IFileHelper>().UpdateStatusInv(statusInv);
                     }
-                    else if (result.Result == "1")
+                    else if (result == "1")
                     {
                         StatusInventura statusInv = new StatusInventura
                         {
@@ -558,7 +562,7 @@ namespace ZALVERO.Pages
                         };
                         DependencyService.Get<IFileHelper>().UpdateStatusInv(statusInv);
                     }
-                    return result.Result;
+                    return result;
                 }
             }
             catch (Exception ex)
