@@ -406,10 +406,20 @@ namespace ZALVERO
                     {
                         AktivniProfilPicker.SelectedIndex = -1;
                     }
+                    int aktivni = AktivniProfilPicker.SelectedIndex;
 
                     // Both lists drop the same index to keep them aligned.
                     ProfilPickerList.RemoveAt(index);
                     ProfilPopis.RemoveAt(index);
+
+                    // An active profile after the removed one moves down by one position.
+                    if (aktivni > index)
+                    {
+                        AktivniProfilPicker.SelectedIndexChanged -= AktivniProfil_SelectedIndexChanged;
+                        AktivniProfilPicker.SelectedIndex = aktivni - 1;
+                        AktivniProfilPicker.SelectedIndexChanged += AktivniProfil_SelectedIndexChanged;
+                        KeyValueHelper.InsertOrUpdate(TypeOfKey.AktivniProfil, (aktivni - 1).ToString());
+                    }
                 }
             }
             catch (Exception ex)
@@ -616,6 +626,7 @@ namespace ZALVERO
                                 if (!response.IsSuccessStatusCode)
                                 {
                                     await DisplayAlert("Greška: Server", "Status: " + response.StatusCode.ToString() + "\n\nOpis: " + responseContent, "OK");
+                                    responseContent = String.Empty;
                                     break;
                                 }
                                 else

@@ -45,6 +45,15 @@ namespace ZALVERO.Tests
             Assert.Equal("Ana (Ana Horvat)", Aplikacija.Na(() => IzbornikPage.NaslovSlimLabel.Text));
             Assert.Equal(("ana", "0", "", "1"), Aplikacija.Na(() => (App.CurrentProfil.Login, KeyValueHelper.GetValueByKey(TypeOfKey.AktivniProfil),
                 KeyValueHelper.GetValueByKey(TypeOfKey.SifraPOS), KeyValueHelper.GetValueByKey(TypeOfKey.BiometricAuthentication))));
+
+            // With a copy of Ana below, Ivo chosen and Ana deleted above him, Ivo stays the active profile.
+            Postavke(app);
+            picker = Aplikacija.Na(() => Aplikacija.Nadji<Picker>(app.Vrh, p => p.Title == "Izbor profila"));
+            var akcije = Aplikacija.Na(() => ((ViewCell)Popis(app).TemplatedItems[0]).ContextActions.ToList());
+            Aplikacija.Na(() => ((IMenuItemController)akcije.Single(a => a.Text == "KOPIRAJ")).Activate());
+            Aplikacija.Na(() => picker.SelectedIndex = 1);
+            Aplikacija.Na(() => ((IMenuItemController)akcije.Single(a => a.Text == "OBRIŠI")).Activate());
+            Assert.Equal(("Ivo", "0"), Aplikacija.Na(() => ((string)picker.SelectedItem, KeyValueHelper.GetValueByKey(TypeOfKey.AktivniProfil))));
         }
 
         [Fact]
