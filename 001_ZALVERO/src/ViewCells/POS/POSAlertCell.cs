@@ -100,11 +100,11 @@ namespace ZALVERO.ViewCells.POS
                 }
             };
 
-            // The orientation is horizontal, so r1 and r2 sit side by side rather than stacked.
+            // The orientation is vertical, so r2 is stacked below r1.
             StackLayout stavkaLayout = new StackLayout
             {
                 Padding = new Thickness(15, 5),
-                Orientation = StackOrientation.Horizontal,
+                Orientation = StackOrientation.Vertical,
                 Children =
                 {
                     r1,
