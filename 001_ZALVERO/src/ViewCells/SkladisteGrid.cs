@@ -52,7 +52,7 @@ namespace ZALVERO.ViewCells
                 FontSize = 14,
             };
             adresa.SetBinding(Label.TextProperty, "Adresa");
-            Children.Add(adresa, 3, 0);
+            Children.Add(adresa, 2, 0);
 
             BoxView line = new BoxView
             {
