@@ -31,7 +31,7 @@ namespace ZALVERO.ViewModels
 
             IOSs = new ObservableCollection<IOSVisual>();
 
-            Task.Run(async () => await GetIOSAsync(report, konto));
+            Device.BeginInvokeOnMainThread(async () => await GetIOSAsync(report, konto));
 
             GetIOSCommand = new Command(async () => await GetIOSAsync(report, konto));
         }
