@@ -207,6 +207,7 @@ namespace ZALVERO.ViewModels
                 {
                     // The order is withdrawn, so it is dropped from the view and deleted locally
                     // before the user is told.
+                    source.Remove(nalog);
                     Nalozi.Remove(nalog);
                     nalog.Delete();
                     await CurrentPage.DisplayAlert("Upozorenje", "Nalog kojeg želite slagati je oslobođen u 4D Wandu ili ga je preuzeo drugi korisnik.\n\n" +
@@ -239,6 +240,7 @@ namespace ZALVERO.ViewModels
                     nalog.Delete();
                 }
             }
+            listaIzbrisanih.ForEach(n => source.Remove(n));
             if (listaIzbrisanih.Any())
             {
                 string nalozi = string.Join("\n",
