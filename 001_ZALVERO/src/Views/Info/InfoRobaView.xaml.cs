@@ -41,11 +41,10 @@ namespace ZALVERO.Views.Info
                     if (result == "Radno skladište")
                     {
                         await OdabirRadnogSkladista();
-                        // Rebinds the item already loaded instead of fetching it again.
+                        // Reloads the item already loaded for the newly chosen warehouse.
                         if (Roba != null)
                         {
-                            viewModel = new InfoViewModel(Roba);
-                            BindingContext = viewModel;
+                            await DohvatInfoRobe(Roba.Sifra);
                         }
                     }
                     else if (result == "Ostala skladišta")
