@@ -89,6 +89,15 @@ namespace ZALVERO.Tests
             app.CekajStranicu("Prodaja 2");
             Assert.Equal(Iznos(3 * 1.19m + 1.50m), Ukupno(app));
 
+            // Opened and confirmed unchanged, the first line keeps its quantity.
+            Dodirni(app, detalj, 0);
+            app.CekajStranicu("Izmjena artikla");
+            var izmjena = app.Vrh;
+            app.Cekaj(() => Aplikacija.Na(() => !izmjena.IsBusy), "provjeru artikla");
+            app.Klik("OK");
+            app.CekajStranicu("Prodaja 2");
+            Assert.Equal(Iznos(3 * 1.19m + 1.50m), Ukupno(app));
+
             // The first line to 2, the second deleted.
             Dodirni(app, detalj, 0);
             Unesi(app, "Izmjena artikla", null, "2");

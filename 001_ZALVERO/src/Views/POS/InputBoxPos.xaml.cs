@@ -104,9 +104,10 @@ namespace ZALVERO.Views.POS
 
             var roba = rm.Robe.FirstOrDefault();
             nazivLabel.Text = roba.Naziv;
-            // A successful lookup replaces the quantity with the one returned for the item, even
-            // when editing an existing line.
-            NumInput.Text = $"{roba.Kolicina}";
+            // A successful lookup fills in the quantity returned for the item only when no
+            // quantity has been entered.
+            if (string.IsNullOrWhiteSpace(NumInput.Text))
+                NumInput.Text = $"{roba.Kolicina}";
 
             if(roba.Naziv == "Nepoznati artikl")
             {
