@@ -131,12 +131,13 @@ namespace ZALVERO.Views.PripremePrimki
                     {
                         if (await DisplayAlert("Napomena", $"Tražena roba nije pronađena u 4D Wandu.\n\nIdentifikator: {ident}\n\nŽelite li dodati identifikator u napomenu dokumenta?", "DA", "NE") && IsNavigationOK())
                         {
-                            // The note is written to the document only in NapomenaInput_Unfocused,
-                            // so this text is stored once the note field loses focus.
+                            // The field is bound to the document's note; it is saved here, since
+                            // the note field may never gain or lose focus.
                             NapomenaInput.Text += $"Nepoznata roba: {ident}\n";
+                            viewModel.CurrentPRP.InsertOrUpdate();
                         }
                     }
-                    else
+                    else if (robaIdent != null)
                     {
                         //Dohvaćena je roba iz baze, dodaj stavku u koleciju
                         var stavkaId = viewModel.CurrentPRP.PrpId;
