@@ -213,7 +213,7 @@ namespace ZALVERO.Views.Scanner
 					await Task.Delay(10);
 
 					// PDF_417 text goes through Utf8ToHrLetters; other formats are used as read.
-					string result = (input.BarcodeFormat == BarcodeFormat.PDF_417) ? DataHelper.Utf8ToHrLetters(input.Text) : input.Text;
+					string result = (input.BarcodeFormat == BarcodeFormat.PDF_417 && input.Text != null) ? DataHelper.Utf8ToHrLetters(input.Text) : (input.Text ?? string.Empty);
 
 					var postavke = new PostavkeProfilaScan(result.Split('\n'));
 
