@@ -66,6 +66,20 @@ namespace ZALVERO.Tests
             app.Cekaj(() => !lista.IsBusy, "popis");
             Assert.Single(jogurt.SerijskiLotLista);
 
+            // In quick mode a lot the back end does not know is not saved; the field is emptied.
+            app.Klik("Unos");
+            unos = app.CekajStranicu<SerijskiLotInputView>();
+            broj = Aplikacija.Na(() => unos.FindByName<Entry>("Input1"));
+            Aplikacija.Na(() => unos.FindByName<Switch>("AutoCompleteSwitch").IsToggled = true);
+            app.Upisi(broj, "LOT-X");
+            Aplikacija.Na(() => broj.SendCompleted());
+            app.Cekaj(() => !unos.IsBusy && broj.Text == "", "odbijen lot");
+            Aplikacija.Na(() => unos.FindByName<Switch>("AutoCompleteSwitch").IsToggled = false);
+            app.Klik("Prekid");
+            app.CekajStranicu<SerijskiLotListView>();
+            app.Cekaj(() => !lista.IsBusy, "popis");
+            Assert.Single(jogurt.SerijskiLotLista);
+
             // The order goes with the line's lot.
             app.Natrag();
             app.CekajStranicu<StavkeNalogaView>();

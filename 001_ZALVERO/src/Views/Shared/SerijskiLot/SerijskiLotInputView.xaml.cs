@@ -21,6 +21,8 @@ namespace ZALVERO.Views.Shared.SerijskiLot
         private SerijskiLotStavke CurrentSerijskiLot { get; set; }
         private SerijskiLotViewModel ViewModel { get; set; }
 
+        private bool revertingToggle;
+
         public SerijskiLotInputView(SerijskiLotViewModel _vievModel, string broj)
         {
             InitializeComponent();
@@ -150,6 +152,8 @@ namespace ZALVERO.Views.Shared.SerijskiLot
                 else
                 {
                     ValidationImage.Source = "close_red";
+                    IsBusy = false;
+                    return false;
                 }
 
                 IsBusy = false;
@@ -336,11 +340,13 @@ namespace ZALVERO.Views.Shared.SerijskiLot
 
                 ElementsVisibilityToggleOnAutoComplete();
             }
-            else
+            else if (!revertingToggle)
             {
                 // While busy, the toggle is undone, so the layout and the saved setting stay
                 // unchanged.
+                revertingToggle = true;
                 AutoCompleteSwitch.IsToggled = !AutoCompleteSwitch.IsToggled;
+                revertingToggle = false;
             }
         }
 
