@@ -91,6 +91,7 @@ namespace ZALVERO.Views.Shared.SerijskiLot
                     }
                     catch
                     {
+                        IsBusy = false;
                         await DisplayAlert("Greška", "Dogodila se greška prilikom skeniranja artikla.\n\nPokušajte ponovno.", "OK");
                     }
                 }
@@ -133,6 +134,7 @@ namespace ZALVERO.Views.Shared.SerijskiLot
                 else
                 {
                     ValidationImage.Source = "close_red";
+                    rokLabel.Text = "-";
                 }
             }
         }
