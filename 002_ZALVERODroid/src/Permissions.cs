@@ -23,10 +23,10 @@ namespace ZALVERO.Droid
         public bool CheckAll()
         {
             bool check = true;
-            if (!Check(Manifest.Permission.ReadExternalStorage) || !Check(Manifest.Permission.ReadExternalStorage))
+            if (!Check(Manifest.Permission.ReadExternalStorage) || !Check(Manifest.Permission.WriteExternalStorage))
             {
                 Grant(new string[] { Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage });
-                check = Check(Manifest.Permission.ReadExternalStorage) && Check(Manifest.Permission.ReadExternalStorage);
+                check = Check(Manifest.Permission.ReadExternalStorage) && Check(Manifest.Permission.WriteExternalStorage);
             }
             if (!Check(Manifest.Permission.Camera) && check == true)
             {
