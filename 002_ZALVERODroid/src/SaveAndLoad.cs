@@ -31,8 +31,8 @@ namespace ZALVERO.Droid
         /// <summary>
         /// Runs only when the old external folder exists and the new private one does not, so after
         /// one successful copy it never runs again. The old folder is deleted only if every file
-        /// and subfolder copied. A partial copy still leaves NEW_PATH in place, which stops later
-        /// retries.
+        /// and subfolder copied. A partial copy removes NEW_PATH again, so a later call retries the
+        /// migration.
         /// </summary>
         public void MigrateToPersonalSpace()
         {
@@ -43,6 +43,10 @@ namespace ZALVERO.Droid
                     if (DirectoryCopy(OLD_PATH, NEW_PATH))
                     {
                         TryDirectoryDelete(OLD_PATH);
+                    }
+                    else
+                    {
+                        TryDirectoryDelete(NEW_PATH);
                     }
                 }
             }
