@@ -36,7 +36,7 @@ namespace ZALVERO.Droid
                     Directory.CreateDirectory(destPath);
                 if (File.Exists(_dbPath))
                 {
-                    File.Copy(_dbPath, Path.Combine(destPath, Path.GetFileName(_dbPath)));
+                    File.Copy(_dbPath, Path.Combine(destPath, Path.GetFileName(_dbPath)), true);
                     _error = "Success " + _dbPath + " -> " + destPath;
                     return true;
                 }
