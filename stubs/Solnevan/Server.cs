@@ -50,7 +50,7 @@ public static class Server
     /// <summary>The bound address after start, e.g. "http://127.0.0.1:41234" (the profile's URL Adresa).</summary>
     public static string Address(this WebApplication app) => app.Urls.First();
 
-    // ---- WebSocket (protocol.md §3) ----
+    // ---- WebSocket ----
 
     static async Task WebSocketAsync(HttpContext ctx, State state, CancellationToken stopping)
     {
@@ -85,7 +85,7 @@ public static class Server
         catch (Exception e) when (e is OperationCanceledException or WebSocketException) { }
     }
 
-    // ---- HTTP (protocol.md §2); routes match case-insensitively ----
+    // ---- HTTP; routes match case-insensitively ----
 
     static void MapHttp(WebApplication app, State s)
     {

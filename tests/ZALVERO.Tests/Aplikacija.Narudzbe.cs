@@ -7,7 +7,7 @@ using ZALVERO.Pages;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Helpers for the order and stock-count jobs (issue 6).</summary>
+    /// <summary>Helpers for the order and stock-count jobs.</summary>
     public sealed partial class Aplikacija
     {
         /// <summary>From the main menu: "Narudžba", then waits until the partner list is filled.</summary>

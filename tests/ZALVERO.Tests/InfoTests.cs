@@ -10,7 +10,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Job 21: check an item (Izbornik "Provjera artikla" → InfoRobaView).</summary>
+    /// <summary>Check an item (Izbornik "Provjera artikla" → InfoRobaView).</summary>
     public class InfoTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 18-20 and 36: stock-count warehouses, counting, its history and the not-loaded notice.</summary>
+    /// <summary>Stock-count warehouses, counting, its history and the not-loaded notice.</summary>
     public class InventuraTests
     {
         [Fact]

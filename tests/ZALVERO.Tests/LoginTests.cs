@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 3-4: log in (PIN, fingerprint) and the main menu.</summary>
+    /// <summary>Log in (PIN, fingerprint) and the main menu.</summary>
     public class LoginTests
     {
         [Fact]

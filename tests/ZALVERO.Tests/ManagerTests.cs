@@ -11,7 +11,7 @@ using ZALVERO.Views.Manager;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 25-27: the manager reports (account balances, daily POS turnover, IOS and ageing).</summary>
+    /// <summary>The manager reports (account balances, daily POS turnover, IOS and ageing).</summary>
     public class ManagerTests
     {
         /// <summary>Profiles "Ivo" and "Test" (Ana, active), then Izbornik "Manager".</summary>
@@ -121,7 +121,7 @@ namespace ZALVERO.Tests
             Assert.Contains(Aplikacija.Na(() => $"{391.57m:N2} EUR"), app.Tekstovi());
         }
 
-        /// <summary>A till's sale of today as the back-end books it (job 24 sends them).</summary>
+        /// <summary>A till's sale of today as the back-end books it.</summary>
         static void Racun(Aplikacija app, string blagajna, decimal kolicina, decimal cijena)
         {
             var d = app.Stanje.NoviDokument("POS", 0, "", "", "Proknjizen");

@@ -8,7 +8,7 @@ using ZALVERO.Views.NaloziZaSlaganje;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 28-29: my picking orders and picking one.</summary>
+    /// <summary>My picking orders and picking one.</summary>
     public class NaloziTests
     {
         static NaloziZaSlaganjeViewModel Vm(Page p) => Aplikacija.Na(() => (NaloziZaSlaganjeViewModel)p.BindingContext);

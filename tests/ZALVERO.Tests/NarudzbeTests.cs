@@ -8,7 +8,7 @@ using ZALVERO.Views.Narudzba;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 15-17 and 36-37: partners, orders, order history, notices and usage records.</summary>
+    /// <summary>Partners, orders, order history, notices and usage records.</summary>
     public class NarudzbeTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 1-2: the start through MainActivity, the permissions page and the first-run PIN.</summary>
+    /// <summary>The start through MainActivity, the permissions page and the first-run PIN.</summary>
     public class PokretanjeTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 22-24: link the device to a till, POS documents, fill and send one.</summary>
+    /// <summary>Link the device to a till, POS documents, fill and send one.</summary>
     public class PosTests
     {
         private const string PosQr = "#4DPOSPostavke\n0000102\nPOS1\nPOS1.ini";

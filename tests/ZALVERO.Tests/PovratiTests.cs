@@ -13,7 +13,7 @@ using ZALVERO.Views.Shared;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 33-35: returns (Povrati) and the pickers Taskmania opens.</summary>
+    /// <summary>Returns (Povrati) and the pickers Taskmania opens.</summary>
     public class PovratiTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using ZALVERO.Views.PripremePrimki;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 31-32: my receipt preparations and processing one.</summary>
+    /// <summary>My receipt preparations and processing one.</summary>
     public class PripremePrimkiTests
     {
         [Fact]

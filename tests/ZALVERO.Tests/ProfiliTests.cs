@@ -12,7 +12,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Jobs 5-14: profiles and the settings page's tools.</summary>
+    /// <summary>Profiles and the settings page's tools.</summary>
     public class ProfiliTests
     {
         private static ProfilPage Postavke(Aplikacija app)

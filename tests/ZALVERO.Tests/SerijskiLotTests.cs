@@ -9,7 +9,7 @@ using ZALVERO.Views.Shared.SerijskiLot;
 
 namespace ZALVERO.Tests
 {
-    /// <summary>Job 30: serial / lot numbers of a picking line.</summary>
+    /// <summary>Serial / lot numbers of a picking line.</summary>
     public class SerijskiLotTests
     {
         /// <summary>Order 1 taken and open; returns its page and the line of the given item.</summary>
