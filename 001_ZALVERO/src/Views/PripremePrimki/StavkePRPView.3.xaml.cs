@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace ZALVERO.Views.PripremePrimki
-{
-    public partial class StavkePRPView : ContentPage
-    {
-    }
-}
