@@ -316,7 +316,7 @@ namespace ZALVERO.Pages
 
                 try
                 {
-                    if (osoba.Ime == "" || osoba.Prezime == "" || KeyValueHelper.GetIntByKey(TypeOfKey.AktivniProfil) == -1)
+                    if (osoba.Ime == "" || osoba.Prezime == "")
                     {
                         return new List<SkladistaInventura>();
                     }
