@@ -138,7 +138,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.InsertAsync(data).Result.ToString();
+                return dbConnection.InsertAsync(data).GetAwaiter().GetResult().ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -153,16 +153,15 @@ namespace ZALVERO.Droid
                 Status source = new Status();
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
                 // The existing row is found by the same OsobaID and PartnerID pair, and its Id is
-                // copied so the update targets that row. If no row matches, indexing the first
-                // result throws.
+                // copied so the update targets that row. If no row matches, the row is inserted.
                 var s = dbConnection.QueryAsync<Status>("SELECT * FROM Status WHERE OsobaID = ? AND PartnerID = ?", status.OsobaID, status.PartnerID);
-                source.Id = s.Result[0].Id;
+                source.Id = s.GetAwaiter().GetResult().FirstOrDefault()?.Id ?? 0;
                 source.OsobaID = status.OsobaID;
                 source.PartnerID = status.PartnerID;
                 source.BrojNarudzbe = status.BrojNarudzbe;
                 source.StatusValue = status.StatusValue;
                 source.Napomena = status.Napomena;
-                return dbConnection.UpdateAsync(source).Result.ToString();
+                return (source.Id == 0 ? dbConnection.InsertAsync(source) : dbConnection.UpdateAsync(source)).GetAwaiter().GetResult().ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -201,7 +200,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var s = dbConnection.InsertAsync(data).Result;
+                var s = dbConnection.InsertAsync(data).GetAwaiter().GetResult();
                 return s.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
@@ -228,13 +227,13 @@ namespace ZALVERO.Droid
                 };
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
                 var s = dbConnection.QueryAsync<StatusInventura>("SELECT * FROM StatusInventura WHERE OsobaID = ? AND Skladiste = ?", status.OsobaID, status.Skladiste);
-                if (s.Result.Any())
+                if (s.GetAwaiter().GetResult().Any())
                 {
                     source.Id = s.Result[0].Id;
-                    dbConnection.UpdateAsync(source).Wait();
+                    dbConnection.UpdateAsync(source).GetAwaiter().GetResult();
                 }
                 else
-                    dbConnection.InsertAsync(source).Wait();
+                    dbConnection.InsertAsync(source).GetAwaiter().GetResult();
                 // The fixed text is returned on both the update path and the insert path, so it
                 // does not say which of the two happened.
                 return "Updated || Inserted";
@@ -276,7 +275,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.InsertAsync(data).Result.ToString();
+                return dbConnection.InsertAsync(data).GetAwaiter().GetResult().ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -289,7 +288,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                return dbConnection.UpdateAsync(data).Result.ToString();
+                return dbConnection.UpdateAsync(data).GetAwaiter().GetResult().ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
             {
@@ -302,7 +301,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var s = dbConnection.DeleteAsync(data).Result;
+                var s = dbConnection.DeleteAsync(data).GetAwaiter().GetResult();
                 return s.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
@@ -335,7 +334,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var s = dbConnection.InsertOrReplaceAsync(data).Result;
+                var s = dbConnection.InsertOrReplaceAsync(data).GetAwaiter().GetResult();
                 return s.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
@@ -358,7 +357,7 @@ namespace ZALVERO.Droid
                 var isDeleted = DeleteStavkeByDocId(data.Id.GetValueOrDefault());
                 if(isDeleted != "-1")
                 {
-                    var s = res.Result;
+                    var s = res.GetAwaiter().GetResult();
                     return s.ToString();
                 }
                 else
@@ -414,7 +413,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var s = dbConnection.InsertOrReplaceAsync(data).Result;
+                var s = dbConnection.InsertOrReplaceAsync(data).GetAwaiter().GetResult();
                 return s.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
@@ -428,7 +427,7 @@ namespace ZALVERO.Droid
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var s = dbConnection.DeleteAsync(data).Result;
+                var s = dbConnection.DeleteAsync(data).GetAwaiter().GetResult();
                 return s.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)
@@ -439,14 +438,16 @@ namespace ZALVERO.Droid
 
         /// <summary>
         /// A raw DELETE runs through QueryAsync because sqlite-net has no delete-by-column helper.
-        /// The returned text is "True" or "False", not a row count.
+        /// The returned text is "True" once the delete has finished, not a row count.
         /// </summary>
         public string DeleteStavkeByDocId(int id)
         {
             try
             {
                 var dbConnection = new SQLite.SQLiteAsyncConnection(specialDbPath);
-                var b = dbConnection.QueryAsync<Stavke>("DELETE FROM Stavke WHERE  DocId = ?", id).IsCompletedSuccessfully;
+                var q = dbConnection.QueryAsync<Stavke>("DELETE FROM Stavke WHERE  DocId = ?", id);
+                q.GetAwaiter().GetResult();
+                var b = q.IsCompletedSuccessfully;
                 return b.ToString();
             }
             catch (SQLite.SQLiteException sqlEx)

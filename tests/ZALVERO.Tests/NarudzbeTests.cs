@@ -41,14 +41,24 @@ namespace ZALVERO.Tests
             Aplikacija.Na(() => filter.Text = "?");
             Assert.Equal(new[] { "Trgovina Mala j.d.o.o." }, Aplikacija.Redovi<PartnerItem>(lista).Select(p => p.PartnerNaziv));
 
+            // a basket left on the storage with no status row (a new database) is marked "?" and sent too
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Aplikacija.MapaNarudzbe("Kupac Centrala d.o.o."), "250101-080000.csv"), "1001;2;1;1;\n");
+            Aplikacija.Na(() => filter.Text = "");
+            app.Alat("Refresh");
+            app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Redovi<PartnerItem>(lista).Count(p => p.Warning == "?") == 2, "oznake ?");
+
             app.Odgovori(d => d.Title == "Slanje SVIH narudžbi");
             app.Alat("Pošalji sve narudžbe");
             app.CekajToast("Narudžba za Trgovina Mala j.d.o.o. uspješno odrađena.");
+            app.CekajToast("Narudžba za Kupac Centrala d.o.o. uspješno odrađena.");
             app.Cekaj(() => !app.Vrh.IsBusy && Aplikacija.Redovi<PartnerItem>(lista).Count == 3, "novi popis");
             Assert.All(Aplikacija.Redovi<PartnerItem>(lista), p => Assert.Equal("", p.Warning));
-            var dok = app.Stanje.Data.Dokumenti.Last();
+            var dok = app.Stanje.Data.Dokumenti.Single(d => d.Vrsta == "NAR" && d.PartnerID == 12);
             Assert.Equal(("NAR", 12, true), (dok.Vrsta, dok.PartnerID, dok.Ucitan));
             Assert.Equal((2, 4m), (dok.Stavke.Single().RobaID, dok.Stavke.Single().Kolicina));
+            dok = app.Stanje.Data.Dokumenti.Single(d => d.Vrsta == "NAR" && d.PartnerID == 10);
+            Assert.Equal((true, 1, 2m), (dok.Ucitan, dok.Stavke.Single().RobaID, dok.Stavke.Single().Kolicina));
+            Assert.Equal("Ready", Aplikacija.Na(() => DependencyService.Get<Interfaces.IFileHelper>().SelectStatus(1, 10).Single().StatusValue));
             app.CekajUpotrebu("?osobaid=1&upotreba=54", "Slanje SVIH narud");
 
             // a web user the back-end does not know

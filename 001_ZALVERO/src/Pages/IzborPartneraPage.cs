@@ -498,9 +498,8 @@ namespace ZALVERO.Pages
                 int osID = Convert.ToInt32(osobaID);
                 int parID = Convert.ToInt32(partnerID);
 
-                // Index 0 throws when the pair has no status row. The catch below reports it as a
-                // connection error.
-                string statusNapomena = DependencyService.Get<IFileHelper>().SelectStatus(osID, parID)[0].Napomena;
+                // A pair with no status row (a basket kept without its row) is sent with no note.
+                string statusNapomena = DependencyService.Get<IFileHelper>().SelectStatus(osID, parID).FirstOrDefault()?.Napomena;
 
                 string azurirajKosaruURL = "";
                 string provjeriKosaruURL = "";
