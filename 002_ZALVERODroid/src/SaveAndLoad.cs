@@ -140,8 +140,8 @@ namespace ZALVERO.Droid
 
 
         /// <summary>
-        /// On failure this returns the exception message in place of the file contents, so a caller
-        /// cannot tell the two apart by the return value alone.
+        /// On failure the toast names the file and an empty text is returned, so the caller reads no
+        /// lines.
         /// </summary>
         public string LoadText(string dirName, String filename)
         {
@@ -154,10 +154,10 @@ namespace ZALVERO.Droid
                 }
                 return File.ReadAllText(Path.Combine(root, filename + ".csv"));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 DependencyService.Get<Interfaces.IMessage>().ShortAlert("Datoteka ne postoji: " + dirName + "/" + filename);
-                return e.Message;
+                return string.Empty;
             }
         }
 
@@ -178,7 +178,7 @@ namespace ZALVERO.Droid
             catch (Exception e)
             {
                 DependencyService.Get<Interfaces.IMessage>().ShortAlert("Datoteka ne postoji: " + dirName + "/" + filename + "\n" + e.Message);
-                return e.Message;
+                return string.Empty;
             }
         }
         /// <summary>
