@@ -102,7 +102,7 @@ namespace ZALVERO
             CurrentFile = filename;
 
             StatusQuery = DependencyService.Get<IFileHelper>().SelectStatus(
-                Convert.ToInt32(osobaID), Convert.ToInt32(partnerID))
+                CurrentOsobaID, CurrentPartnerID)
                 .FirstOrDefault();
 
             // The note editor starts visible only when the stored status already has a note.
